@@ -1,0 +1,250 @@
+using System;
+using System.ComponentModel;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using System.Drawing;
+
+namespace CyraVo {
+    [DefaultProperty("Tipo")]
+    [ToolboxData("<{0}:pieChart runat=server></{0}:pieChart>")]
+    public class pieChart : WebControl {
+        protected int _height = 250;
+        protected int _width = 250;
+        protected int _padding = 3;
+        protected bool _showLegend = true;
+        protected float _minPercent = 0.05F;
+        ChartType tipoPie;
+        [DefaultValue(ChartType.due_D)]
+        [Category("Pie Common")]
+        [Description("Tipo di grafico a torta da creare  (2d/3d)")]
+        public ChartType Tipo {
+            get { return tipoPie; }
+            set { tipoPie = value; }
+        }
+        public int width {
+            get { return _width; }
+            set { _width = value; }
+        }
+        public int height {
+            get { return _height; }
+            set { _height = value; }
+        }
+        public int padding {
+            get { return _padding; }
+            set { _padding = value; }
+        }
+        public bool showLegend {
+            get { return _showLegend; }
+            set { _showLegend = value; }
+        }
+        public float minPercent {
+            get { return _minPercent; }
+            set { _minPercent = value; }
+        }
+        public DataLayer_generic.serieDatiDataTable serie {
+            get { return (DataLayer_generic.serieDatiDataTable)HttpContext.Current.Session["serie"]; }
+            set { HttpContext.Current.Session["serie"] = value; }
+        }
+        [Bindable(true), Category("Appearance"), DefaultValue(""), Localizable(true)]
+        public string Text {
+            get {
+                String s = (String)ViewState["Text"];
+                return ((s == null) ? String.Empty : s);
+            }
+
+            set {
+                ViewState["Text"] = value;
+            }
+        }
+
+        protected override void RenderContents(HtmlTextWriter output) {
+
+            Bitmap objBitmap = new Bitmap(width, height);
+            Graphics objGraphics = Graphics.FromImage(objBitmap);// Creates a Graphics object to work with on the Bitmap
+
+            objGraphics.FillRectangle(new System.Drawing.SolidBrush(System.Drawing.Color.White), 0, 0, width, height);
+
+            if (tipoPie == ChartType.tre_D) {
+                Draw3DPieChart(ref objGraphics);
+            } else {
+                Draw2DPieChart(ref objGraphics);
+            }
+
+            Random rValue = new Random();
+            string outFile = string.Format("./WebCharts/{0}_{1}.png", DateTime.Now.Ticks, rValue.Next(99));
+            objBitmap.Save(HttpContext.Current.Server.MapPath(outFile), System.Drawing.Imaging.ImageFormat.Png);
+            objGraphics.Dispose();
+            objBitmap.Dispose();
+            // writing HTML
+            output.Write("<table><tr><td>");
+            output.Write(string.Format("<img src=\"{0}\" />", outFile));
+            if (_showLegend) {
+                output.Write("</td><td align=\"left\">");
+                output.Write(drawLegend());
+            }
+            output.Write("</td></tr></table>");
+
+            // pulizia file > 1 ora
+            fileMover fileMV = new fileMover("./WebCharts/", "./logs/");
+            foreach (DataLayer_generic.filesRow riga in fileMV.elencoFiles("*.png")) {
+                if (riga.dataCreaz <= DateTime.Now.AddHours(-1)) {
+                    fileMV.eliminaFile(riga.Nome);
+                }
+            }
+        }
+
+        protected string drawLegend() {
+            string answ = "";
+            int j = 1;
+            double itemSum = 1;
+            if (serie != null) {
+                try {
+                    itemSum = Convert.ToDouble(serie.Compute(" SUM(valore)", ""));
+                    double sogliaDGraf = 0;
+                    foreach (DataLayer_generic.serieDatiRow riga in serie) {
+                        if ((riga.valore / itemSum) > _minPercent) {
+                            answ += string.Format("{2}) {0:#%} {1}<br />", riga.valore / itemSum, riga.label, j);
+                            j++;
+                            sogliaDGraf += riga.valore;
+                        }
+                    }
+                    if (sogliaDGraf < itemSum) {
+                        answ += string.Format("{2}) {0:#%} {1}<br />", (itemSum - sogliaDGraf) / itemSum, "altro", j);
+                    }
+
+                } catch { }
+            }
+            return answ;
+        }
+
+        protected void Draw2DPieChart(ref System.Drawing.Graphics objGraphics) {
+            double itemSum = 1;
+            if (serie != null) {
+                try {
+                    // recupero sum
+                    itemSum = Convert.ToDouble(serie.Compute(" SUM(valore)", ""));
+                    // angolo partenza
+                    double intAngoloPartenza = 0;
+                    double fltPercentualeSlice;
+                    // posizone x,y testo
+                    float x;
+                    float y;
+
+                    // linea costruzione
+                    float lx, ly;
+                    // centro e raggio
+                    float cx, cy, rx;
+
+                    int counter = 1;
+
+                    System.Drawing.SolidBrush myBrush = new System.Drawing.SolidBrush(System.Drawing.Color.Black);
+                    objGraphics.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
+                    System.Drawing.SolidBrush blackBrush = new System.Drawing.SolidBrush(Color.Black);
+                    System.Drawing.Font fStandard = new Font("Verdana,Arial", 10);
+
+                    //identify the center
+                    cx = (float)(width / 2) - _padding;
+                    cy = (float)(height / 2) - _padding;
+                    rx = width / 2 - _padding;
+
+                    System.Drawing.Pen blackPen = new System.Drawing.Pen(Color.Black);
+                    foreach (DataLayer_generic.serieDatiRow riga in serie) {
+                        if ((riga.valore / itemSum) > _minPercent) {
+                            fltPercentualeSlice = (riga.valore / itemSum) * 360.0; // Prendo la percentuale dello slice e mi ricavo l'angolo sotteso
+                            myBrush.Color = colorFromString(riga.colore);
+                            objGraphics.FillPie(myBrush, 0, 0, width - 2 * _padding, height - 2 * _padding, (float)intAngoloPartenza, (float)fltPercentualeSlice);
+
+                            // trovo il punto dove finisce la linea di divisione tra spicchi
+                            lx = (float)(cx + Math.Cos(intAngoloPartenza / 180 * Math.PI) * rx);
+                            ly = (float)(cy + Math.Sin(intAngoloPartenza / 180 * Math.PI) * rx);
+                            objGraphics.DrawLine(blackPen, cx, cy, lx, ly);
+                            // trovo il centro dello spicchio per mettere il testo
+                            x = (float)(width / 2 - 2 * _padding + Math.Cos((intAngoloPartenza + fltPercentualeSlice / 2) / 180 * Math.PI) * (width / 3));
+                            y = (float)(height / 2 - 2 * _padding + Math.Sin((intAngoloPartenza + fltPercentualeSlice / 2) / 180 * Math.PI) * (height / 3));
+
+                            //draw text for this slice
+                            objGraphics.DrawString(counter.ToString(), fStandard, blackBrush, x, y);
+                            counter++;
+                            intAngoloPartenza = intAngoloPartenza + fltPercentualeSlice;
+                        }
+                        if (intAngoloPartenza < 360) {// spacer
+                            fltPercentualeSlice = 360 - intAngoloPartenza;
+                            myBrush.Color = Color.White;
+                            objGraphics.FillPie(myBrush, 0, 0, width - 2 * _padding, height - 2 * _padding, (float)intAngoloPartenza, (float)fltPercentualeSlice);
+
+                            lx = (float)(cx + Math.Cos(intAngoloPartenza / 180 * Math.PI) * rx);
+                            ly = (float)(cy + Math.Sin(intAngoloPartenza / 180 * Math.PI) * rx);
+                            objGraphics.DrawLine(blackPen, cx, cy, lx, ly);
+                            x = (float)(width / 2 - 2 * _padding + Math.Cos((intAngoloPartenza + fltPercentualeSlice / 2) / 180 * Math.PI) * (width / 3));
+                            y = (float)(height / 2 - 2 * _padding + Math.Sin((intAngoloPartenza + fltPercentualeSlice / 2) / 180 * Math.PI) * (height / 3));
+
+                            //draw text for this slice
+                            objGraphics.DrawString(counter.ToString(), fStandard, blackBrush, x, y);
+                        }
+                        // draw central line
+                        objGraphics.DrawLine(blackPen, cx, cy, cx + rx, cy);
+
+                        // draw pie border
+                        objGraphics.DrawEllipse(blackPen, 0, 0, width - 2 * _padding, height - 2 * _padding);
+                    }
+                } catch { }
+            }
+        }
+
+        protected void Draw3DPieChart(ref System.Drawing.Graphics objGraphics) {
+            int i, j;
+            int start_x = 50;
+            int start_y = 20;
+            int end_angle = 0;
+            int start_angle = 45; // primo slice
+            System.Drawing.SolidBrush myBrush = new System.Drawing.SolidBrush(System.Drawing.Color.Aqua);
+            System.Random numGen = new System.Random();
+            objGraphics.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
+            for (i = 0; i <= 315; i += 45) {
+                end_angle = (i + 180) % 360;
+                myBrush.Color = Color.FromArgb(numGen.Next(255), numGen.Next(255), numGen.Next(255));
+                if (end_angle < 135 || end_angle == 180) {
+                    for (j = 0; j < 10; j++)
+                    {// draw "dish"
+                        objGraphics.FillPie(new System.Drawing.Drawing2D.HatchBrush(System.Drawing.Drawing2D.HatchStyle.Percent50, myBrush.Color), start_x, start_y + j, width, height, end_angle, start_angle);
+                    }
+                }
+                // draw top of slice
+                if (end_angle == 135) {
+                    for (j = 0; j < 10; j++)
+                    {// draw "dish"
+                        objGraphics.FillPie(new System.Drawing.Drawing2D.HatchBrush(System.Drawing.Drawing2D.HatchStyle.Percent50, myBrush.Color), start_x - 30, start_y + j + 15, width, height, end_angle, start_angle);
+                    }
+                    // draw 3D edge of slice
+                    objGraphics.FillPie(myBrush, start_x - 30, start_y + 15, width, height, end_angle, start_angle);
+                } else // draw top of slice
+                  {
+                    // draw 3D edge of slice
+                    objGraphics.FillPie(myBrush, start_x, start_y, width, height, end_angle, start_angle);
+                }
+            }
+        }
+
+        protected Color colorFromString(string colore) {
+            int r = 0;
+            int g = 0;
+            int b = 0;
+
+            if (colore.StartsWith("#") && colore.Length == 7) {
+                r = HexToInt(colore.Substring(1, 2));
+                g = HexToInt(colore.Substring(3, 2));
+                b = HexToInt(colore.Substring(5, 2));
+            }
+            return Color.FromArgb(r, g, b);
+        }
+
+        protected string IntToHex(int number) {
+            return String.Format("{0:x}", number);
+        }
+
+        protected int HexToInt(string hexString) {
+            return Int32.Parse(hexString, System.Globalization.NumberStyles.HexNumber, null);
+        }
+    }
+}
