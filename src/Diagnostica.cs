@@ -248,3 +248,19 @@ namespace CyraVo {
         }
     }
 }
+
+namespace CyraVo {
+    /// <summary>
+    /// dati di un dispositivo USB (da WMI Win32_USBHub)
+    /// </summary>
+    public class USBDeviceInfo {
+        public USBDeviceInfo(string deviceID, string pnpDeviceID, string description) {
+            this.DeviceID = deviceID;
+            this.PnpDeviceID = pnpDeviceID;
+            this.Description = description;
+        }
+        public string DeviceID { get; private set; }
+        public string PnpDeviceID { get; private set; }
+        public string Description { get; private set; }
+    }
+}

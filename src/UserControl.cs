@@ -1,7 +1,7 @@
 using System;
 using System.Web.UI.WebControls;
-using logger;
-using memLayer;
+using static CyraVo.logger;
+using static CyraVo.memLayer;
 
 namespace CyraVo {
     public class UserControl : System.Web.UI.UserControl {

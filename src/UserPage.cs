@@ -1,6 +1,6 @@
-using user_std;
-using memLayer;
-using logger;
+using static CyraVo.user_std;
+using static CyraVo.memLayer;
+using static CyraVo.logger;
 
 
 namespace CyraVo {

@@ -1,6 +1,6 @@
 using System.Data.SqlClient;
 using System;
-using logger;
+using static CyraVo.logger;
 
 namespace CyraVo
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Data;
 using System.Linq;
-using logger;
+using static CyraVo.logger;
 using CyraVo.DS_AuthTableAdapters;
 using System.Web;
 

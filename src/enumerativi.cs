@@ -63,4 +63,42 @@ namespace CyraVo
         STARTUP,
         WARNING,
     }
+
+    public enum siteNodeType
+    {
+        startContainer,
+        endContainer,
+        leaf
+    }
+
+    public enum runModes
+    {
+        normal,
+        echoLemmi
+    }
+
+    public enum tipoAnagrafica
+    {
+        Standard
+    }
+
+    public enum dimImg
+    {
+        small,
+        medium,
+        large
+    }
+
+    public enum tipoFileImg
+    {
+        gif,
+        jpg,
+        png
+    }
+
+    public enum ChartType
+    {
+        due_D,
+        tre_D
+    }
 }

@@ -5,8 +5,8 @@ using System.Data;
 using System.Web;
 using System.Text;
 using System.Diagnostics;
-using DataLayer_generic;
-using logger;
+using static CyraVo.DataLayer_generic;
+using static CyraVo.logger;
 using ICSharpCode.SharpZipLib.Zip;
 
 namespace CyraVo

@@ -1,6 +1,6 @@
 using System;
 using System.Data.SqlClient;
-using DataLayer_generic;
+using static CyraVo.DataLayer_generic;
 
 namespace CyraVo
 {

@@ -1,7 +1,7 @@
-using DataWrap;
-using DataLayer_AnagGen;
-using logger;
-using memLayer;
+using static CyraVo.DataWrap;
+using static CyraVo.DataLayer_AnagGen;
+using static CyraVo.logger;
+using static CyraVo.memLayer;
 using System;
 using System.Collections.Generic;
 using System.Data;
