@@ -97,14 +97,14 @@ namespace CyraVo
         /// <returns></returns>
         public bool updateDbToRev(string nomeDB, int revFrom, int revTo, int timeout)
         {
-            bool valRit = false;
+            bool valRit = true;
 
 
             // ciclo su tutte le REV DA A...
             for (int rev = revFrom; rev < revTo + 1; rev++)
             {
                 // scarica SQL da eseguire...
-                execSql(string.Format(_sqlFileFormat, nomeDB, rev), timeout);
+                valRit &= execSql(string.Format(_sqlFileFormat, nomeDB, rev), timeout);
             }
 
             return valRit;
@@ -112,13 +112,36 @@ namespace CyraVo
 
         public bool checkDbExisting(string dbname, string connectionString)
         {
-            return false;
+            bool valRit = false;
+            // il DB esiste se ci si può collegare
+            try
+            {
+                using (SqlConnection connDb = new SqlConnection(new SqlConnectionStringBuilder(connectionString) { InitialCatalog = dbname, Pooling = false }.ConnectionString))
+                {
+                    connDb.Open();
+                    valRit = true;
+                }
+            }
+            catch { }
+            return valRit;
         }
 
         public bool createDb(string dbname, string connectionString)
         {
             bool valRit = false;
-
+            try
+            {
+                using (SqlConnection connDb = new SqlConnection(connectionString))
+                {
+                    connDb.Open();
+                    new SqlCommand(string.Format("CREATE DATABASE {0}", dbname), connDb).ExecuteNonQuery();
+                    valRit = true;
+                }
+            }
+            catch (Exception exc)
+            {
+                logger.lg.scriviLog(string.Format("Errore durante la creazione del DB {0}, errore \n\r {1}", dbname, exc), tipoLog.EXCEPTION);
+            }
             return valRit;
         }
     }
