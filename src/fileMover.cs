@@ -1047,6 +1047,7 @@ namespace CyraVo
                 if (f.CreationTime < time)
                 {
                     toBeDeleted = f.Name;
+                    time = f.CreationTime;
                 }
             }
 

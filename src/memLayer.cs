@@ -1158,7 +1158,7 @@ namespace CyraVo
                     object currObj = objCacheObj("tabelleInCache");
                     if (currObj != null)
                     {
-                        currTabList = Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, string>>(currObj.ToString());
+                        currTabList = Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, string>>(currObj.ToString()) ?? new Dictionary<string, string>();
                     }
                 }
                 catch (Exception e)

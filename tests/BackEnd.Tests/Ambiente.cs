@@ -20,6 +20,7 @@ namespace BackEnd.Tests
         internal static void Prepara()
         {
             Directory.CreateDirectory(cartellaLog);
+            Db.Pronto();
         }
     }
 }

@@ -25,6 +25,7 @@ namespace BackEnd.Tests
             var mgr = new dbUpdateManager(master, cartellaSql, "{0}_{1}.sql");
             Assert.True(mgr.createDb(nome, master));
             Assert.True(new dbUpdateManager(conn, cartellaSql, "{0}_{1}.sql").execSql("schema.sql", 30));
+            Esegui(conn, "INSERT INTO Config (chiave, valore) VALUES (@c, @v)", "@c", "seme", "@v", "1");
             return true;
         });
 

@@ -6,11 +6,6 @@ namespace BackEnd.Tests
 {
     public class DbUpdateManagerTests
     {
-        public DbUpdateManagerTests()
-        {
-            Db.Pronto();
-        }
-
         [Fact]
         public void CreateDb_poi_checkDbExisting_vero_e_falso_per_un_nome_sconosciuto()
         {
