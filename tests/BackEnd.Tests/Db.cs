@@ -26,6 +26,7 @@ namespace BackEnd.Tests
             Assert.True(mgr.createDb(nome, master));
             Assert.True(new dbUpdateManager(conn, cartellaSql, "{0}_{1}.sql").execSql("schema.sql", 30));
             Esegui(conn, "INSERT INTO Config (chiave, valore) VALUES (@c, @v)", "@c", "seme", "@v", "1");
+            Assert.True(new dbUpdateManager(conn, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../.."), "").execSql("dati.sql", 30));
             return true;
         });
 

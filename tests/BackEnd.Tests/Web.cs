@@ -50,6 +50,13 @@ namespace BackEnd.Tests
             return ctx;
         }
 
+        /// <summary>collega la pagina alla richiesta corrente, come fa ASP.NET prima di elaborarla</summary>
+        public static T Collega<T>(T pagina) where T : System.Web.UI.Page
+        {
+            typeof(System.Web.UI.Page).GetMethod("SetContext", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(pagina, new object[] { HttpContext.Current });
+            return pagina;
+        }
+
         /// <summary>cambia in memoria un'impostazione di appSettings, come la legge memLayer.ML</summary>
         public static void Imposta(string chiave, string valore)
         {
