@@ -247,7 +247,7 @@ namespace CyraVo
         protected bool mandaEmail(string _mailFrom, string _mailTo, string _oggetto, string _corpo)
         {
             bool answ = false;
-            answ = gestEmail.ge.mandaEmailNoLog(_mailFrom, _mailTo, _oggetto, _corpo);
+            answ = gestEmail.ge.mandaEmail(_mailFrom, _mailTo, _oggetto, _corpo);
             return answ;
         }
 

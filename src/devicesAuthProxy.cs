@@ -790,7 +790,7 @@ namespace CyraVo
             // in caso di permessi assenti metto permesso non trovato...
             if (filtroComponenti == " COD_PERMESSO IN  (")
             {
-                filtroComponenti += "'PermessiNonTrovati' ";
+                filtroComponenti += "'PermessiNonTrovati', ";
             }
 
             // ora esegue ciclo su tutte e sole voci richieste in ordine DiGruppo poi Numero

@@ -21,7 +21,19 @@ namespace BackEnd.Tests
 
         private static readonly Lazy<bool> creato = new Lazy<bool>(() =>
         {
-            Esegui(master, "DROP DATABASE IF EXISTS " + nome);
+            // le connessioni di un'esecuzione appena chiusa possono essere ancora aperte per poco
+            for (int tentativo = 1; ; tentativo++)
+            {
+                try
+                {
+                    Esegui(master, "DROP DATABASE IF EXISTS " + nome);
+                    break;
+                }
+                catch (SqlException) when (tentativo < 20)
+                {
+                    System.Threading.Thread.Sleep(250);
+                }
+            }
             var mgr = new dbUpdateManager(master, cartellaSql, "{0}_{1}.sql");
             Assert.True(mgr.createDb(nome, master));
             Assert.True(new dbUpdateManager(conn, cartellaSql, "{0}_{1}.sql").execSql("schema.sql", 30));

@@ -50,6 +50,18 @@ namespace BackEnd.Tests
             return ctx;
         }
 
+        /// <summary>l'ultimo cookie con quel nome scritto nella risposta</summary>
+        public static HttpCookie CookieScritto(string nome)
+        {
+            HttpCookieCollection cookies = HttpContext.Current.Response.Cookies;
+            HttpCookie answ = null;
+            for (int i = 0; i < cookies.Count; i++)
+            {
+                if (cookies[i].Name == nome) answ = cookies[i];
+            }
+            return answ;
+        }
+
         /// <summary>collega la pagina alla richiesta corrente, come fa ASP.NET prima di elaborarla</summary>
         public static T Collega<T>(T pagina) where T : System.Web.UI.Page
         {
