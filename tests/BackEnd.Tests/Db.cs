@@ -16,7 +16,7 @@ namespace BackEnd.Tests
     {
         public const string nome = "backendtest";
         public const string master = "Data Source=127.0.0.1,1433;Initial Catalog=master;User ID=sa;Password=standin;Pooling=false";
-        public static readonly string conn = new SqlConnectionStringBuilder(master) { InitialCatalog = nome, Pooling = true }.ConnectionString;
+        public static readonly string conn = new SqlConnectionStringBuilder(master) { InitialCatalog = nome }.ConnectionString;
         public static readonly string cartellaSql = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../sql"));
 
         private static readonly Lazy<bool> creato = new Lazy<bool>(() =>
