@@ -33,4 +33,6 @@ if ! port_open 6379; then
   wait_port 6379
 fi
 
+# a new test database each run: the tests make it from sql/schema.sql through dbUpdateManager
+su postgres -c "dropdb --if-exists --force backendtest"
 dotnet test tests/BackEnd.Tests

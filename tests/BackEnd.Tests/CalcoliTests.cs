@@ -5,7 +5,7 @@ using Xunit;
 
 namespace BackEnd.Tests
 {
-    public class CalcoliTests
+    public class CalcoliTests : Prova
     {
         [Fact]
         public void ConvertToBase_e_ConvertFromBase_fanno_andata_e_ritorno_in_base_16_e_36()
@@ -25,7 +25,7 @@ namespace BackEnd.Tests
         }
     }
 
-    public class ConfrontoValoriTests
+    public class ConfrontoValoriTests : Prova
     {
         [Fact]
         public void DoDiff_riporta_solo_le_chiavi_cambiate_senza_br_finale()
@@ -48,7 +48,7 @@ namespace BackEnd.Tests
         }
     }
 
-    public class IntervalloDateTests
+    public class IntervalloDateTests : Prova
     {
         [Fact]
         public void IsValid_solo_con_date_impostate_e_fine_dopo_inizio()
@@ -63,7 +63,7 @@ namespace BackEnd.Tests
         }
     }
 
-    public class LicenseManTests
+    public class LicenseManTests : Prova
     {
         [Fact]
         public void GetLicenseNum_per_cliente_e_applicativo()
@@ -76,7 +76,7 @@ namespace BackEnd.Tests
         }
     }
 
-    public class ChiaviTests
+    public class ChiaviTests : Prova
     {
         [Fact]
         public void EncodeKey_e_DecodeKey_sono_inverse_e_deterministiche()

@@ -19,26 +19,29 @@ namespace BackEnd.Tests
         public static readonly string conn = new SqlConnectionStringBuilder(master) { InitialCatalog = nome }.ConnectionString;
         public static readonly string cartellaSql = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../sql"));
 
+        // tests/run.sh elimina il DB prima di ogni esecuzione; qui lo si crea dallo schema se manca.
+        // Il mutex serve perché il test host di xunit può caricare i test in più AppDomain.
         private static readonly Lazy<bool> creato = new Lazy<bool>(() =>
         {
-            // le connessioni di un'esecuzione appena chiusa possono essere ancora aperte per poco
-            for (int tentativo = 1; ; tentativo++)
+            using (var mutex = new System.Threading.Mutex(false, "BackEndTestDb"))
             {
+                mutex.WaitOne();
                 try
                 {
-                    Esegui(master, "DROP DATABASE IF EXISTS " + nome);
-                    break;
+                    var mgr = new dbUpdateManager(master, cartellaSql, "{0}_{1}.sql");
+                    if (!mgr.checkDbExisting(nome, master))
+                    {
+                        Assert.True(mgr.createDb(nome, master));
+                        Assert.True(new dbUpdateManager(conn, cartellaSql, "{0}_{1}.sql").execSql("schema.sql", 30));
+                        Esegui(conn, "INSERT INTO Config (chiave, valore) VALUES (@c, @v)", "@c", "seme", "@v", "1");
+                        Assert.True(new dbUpdateManager(conn, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../.."), "").execSql("dati.sql", 30));
+                    }
                 }
-                catch (SqlException) when (tentativo < 20)
+                finally
                 {
-                    System.Threading.Thread.Sleep(250);
+                    mutex.ReleaseMutex();
                 }
             }
-            var mgr = new dbUpdateManager(master, cartellaSql, "{0}_{1}.sql");
-            Assert.True(mgr.createDb(nome, master));
-            Assert.True(new dbUpdateManager(conn, cartellaSql, "{0}_{1}.sql").execSql("schema.sql", 30));
-            Esegui(conn, "INSERT INTO Config (chiave, valore) VALUES (@c, @v)", "@c", "seme", "@v", "1");
-            Assert.True(new dbUpdateManager(conn, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../.."), "").execSql("dati.sql", 30));
             return true;
         });
 

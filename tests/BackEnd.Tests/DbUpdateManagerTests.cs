@@ -4,7 +4,7 @@ using Xunit;
 
 namespace BackEnd.Tests
 {
-    public class DbUpdateManagerTests
+    public class DbUpdateManagerTests : Prova
     {
         [Fact]
         public void CreateDb_poi_checkDbExisting_vero_e_falso_per_un_nome_sconosciuto()

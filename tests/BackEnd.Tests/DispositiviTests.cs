@@ -6,15 +6,16 @@ using Xunit;
 
 namespace BackEnd.Tests
 {
-    public class DevicesAuthProxyTests : IDisposable
+    public class DevicesAuthProxyTests : Prova, IDisposable
     {
         private readonly devicesAuthProxy dap = devicesAuthProxy.stObj;
-        private readonly string chiaveAda = devicesAuthProxy.encodeKey("chiave-ada");
+        private readonly string chiaveAda;
 
         public DevicesAuthProxyTests()
         {
+            chiaveAda = devicesAuthProxy.encodeKey("chiave-ada");
             Web.Contesto();
-            DataWrap.DW.resetVocabolario();
+            ricaricaVocabolario();
             Posta.Svuota();
             Db.Esegui(Db.conn, "UPDATE Utenti SET AuthKey = @k, numAuth = 2, reqReset = 0 WHERE email = @e", "@k", chiaveAda, "@e", "ada@prova.it");
             Db.Esegui(Db.conn, "UPDATE Utenti SET AuthKey = @k WHERE email = @e", "@k", "plain-bob", "@e", "bob@prova.it");
@@ -130,12 +131,12 @@ namespace BackEnd.Tests
         }
     }
 
-    public class AuthProxyTests
+    public class AuthProxyTests : Prova
     {
         public AuthProxyTests()
         {
             Web.Contesto();
-            DataWrap.DW.resetVocabolario();
+            ricaricaVocabolario();
             Db.Esegui(Db.conn, "DELETE FROM AnagDevices WHERE Dominio = @d", "@d", "DOM");
         }
 

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace BackEnd.Tests
 {
-    public class FileMoverTests
+    public class FileMoverTests : Prova
     {
         private readonly string dir = Path.Combine(Path.GetTempPath(), "backend-tests", "file-" + Guid.NewGuid().ToString("N")) + "/";
         private readonly fileMover fm;
@@ -148,7 +148,7 @@ namespace BackEnd.Tests
         }
     }
 
-    public class UpdateManTests
+    public class UpdateManTests : Prova
     {
         private readonly string repo = Path.Combine(Path.GetTempPath(), "backend-tests", "upd-" + Guid.NewGuid().ToString("N"));
         private byte[] pacchetto = Encoding.UTF8.GetBytes("zip 2.0.0.1");

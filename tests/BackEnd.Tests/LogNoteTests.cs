@@ -7,7 +7,7 @@ using Xunit;
 
 namespace BackEnd.Tests
 {
-    public class EmailTests : IDisposable
+    public class EmailTests : Prova, IDisposable
     {
         private class controlloEmail : ApplicationUserControl
         {
@@ -58,7 +58,7 @@ namespace BackEnd.Tests
         }
     }
 
-    public class Log2NoteTests
+    public class Log2NoteTests : Prova
     {
         private readonly log2note l2n = log2note.l2n;
         private readonly string filtro = "F" + Guid.NewGuid().ToString("N").Substring(0, 10);

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace BackEnd.Tests
 {
-    public class LoggerTests : IDisposable
+    public class LoggerTests : Prova, IDisposable
     {
         private static string fileOggi => Path.Combine(Ambiente.cartellaLog, DateTime.Now.ToString("yyyyMMdd") + ".txt");
 
@@ -130,7 +130,7 @@ namespace BackEnd.Tests
         }
     }
 
-    public class DiagnosticaTests
+    public class DiagnosticaTests : Prova
     {
         [Fact]
         public void Dischi_interfacce_e_porte_seriali()

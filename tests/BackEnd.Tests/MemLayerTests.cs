@@ -9,7 +9,7 @@ using Xunit;
 
 namespace BackEnd.Tests
 {
-    public class MemLayerConfigTests
+    public class MemLayerConfigTests : Prova
     {
         private readonly memLayer ML = memLayer.ML;
 
@@ -47,7 +47,7 @@ namespace BackEnd.Tests
         }
     }
 
-    public class MemLayerSessioneTests
+    public class MemLayerSessioneTests : Prova
     {
         private readonly memLayer ML = memLayer.ML;
 
@@ -143,7 +143,7 @@ namespace BackEnd.Tests
         }
     }
 
-    public class MemLayerCacheTests : IDisposable
+    public class MemLayerCacheTests : Prova, IDisposable
     {
         private readonly memLayer ML = memLayer.ML;
 
@@ -184,7 +184,7 @@ namespace BackEnd.Tests
         }
     }
 
-    public class MemLayerRedisTests
+    public class MemLayerRedisTests : Prova
     {
         private readonly memLayer ML = memLayer.ML;
 

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace BackEnd.Tests
 {
-    public class SelettoriTests : IDisposable
+    public class SelettoriTests : Prova, IDisposable
     {
         /// <summary>espone i metodi protetti di ApplicationUserControl che leggono il DB</summary>
         private class controlloProva : ApplicationUserControl
@@ -28,7 +28,7 @@ namespace BackEnd.Tests
         public SelettoriTests()
         {
             Web.Contesto();
-            DataWrap.DW.resetVocabolario();
+            ricaricaVocabolario();
             Assert.True(user_std.UtSn.startUpUtente("DOM", "mrossi"));
         }
 

@@ -6,14 +6,14 @@ using Xunit;
 
 namespace BackEnd.Tests
 {
-    public class UserStdTests : IDisposable
+    public class UserStdTests : Prova, IDisposable
     {
         private readonly user_std UtSn = user_std.UtSn;
 
         public UserStdTests()
         {
             Web.Contesto();
-            DataWrap.DW.resetVocabolario();
+            ricaricaVocabolario();
         }
 
         public void Dispose()

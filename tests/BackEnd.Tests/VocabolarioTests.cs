@@ -5,7 +5,7 @@ using Xunit;
 
 namespace BackEnd.Tests
 {
-    public class VocabolarioTests : IDisposable
+    public class VocabolarioTests : Prova, IDisposable
     {
         public VocabolarioTests()
         {
