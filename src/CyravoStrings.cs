@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using System.Web.Hosting;
+using System.Web;
 
 namespace CyraVo
 {
@@ -11,7 +11,8 @@ namespace CyraVo
     {
         /// <summary>
         /// restituisce la cartella fisica corrispondente ad una cartella di configurazione
-        /// (assoluta: invariata; virtuale: mappata sull'applicazione web, eccezione fuori da un host web)
+        /// (assoluta: invariata; virtuale, es. ~/logs/: dentro la cartella del sito; fuori da un
+        /// host web non c'è cartella del sito e si ha un'eccezione)
         /// </summary>
         /// <param name="cartella">cartella da configurazione (es. ~/logs/)</param>
         public static string getFilePath(string cartella)
@@ -20,17 +21,7 @@ namespace CyraVo
             {
                 return cartella;
             }
-            string answ = HostingEnvironment.MapPath(cartella);
-            if (String.IsNullOrEmpty(answ))
-            {
-                throw new ArgumentException(String.Format("Cartella {0} non mappabile fuori da un host web", cartella));
-            }
-            // mantengo il separatore finale richiesto da chi compone i nomi file
-            if ((cartella.EndsWith("/") || cartella.EndsWith("\\")) && !answ.EndsWith(Path.DirectorySeparatorChar.ToString()))
-            {
-                answ += Path.DirectorySeparatorChar;
-            }
-            return answ;
+            return Path.Combine(HttpRuntime.AppDomainAppPath, cartella.TrimStart('~', '/', '\\'));
         }
 
         /// <summary>

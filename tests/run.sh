@@ -1,37 +1,12 @@
 #!/usr/bin/env bash
 # The README's test command: builds the library, starts what the tests need when it is not
-# running (PostgreSQL with the 'backend' role, the SQL Server stand-in of stubs/, Redis), runs the
-# tests on Mono, then stops what it started.
+# running (scripts/services.sh), runs the tests on Mono, then stops what it started.
 set -euo pipefail
 cd "$(dirname "$0")/.."
 export MONO_IOMAP=all
-stops=()
+source scripts/services.sh
 cleanup() { for ((i=${#stops[@]}-1; i>=0; i--)); do eval "${stops[$i]}" >/dev/null 2>&1 || true; done; }
 trap cleanup EXIT
-port_open() { (exec 3<>"/dev/tcp/127.0.0.1/$1") 2>/dev/null; }
-wait_port() { for _ in $(seq 1 100); do port_open "$1" && return 0; sleep 0.2; done; echo "port $1 did not open" >&2; return 1; }
-
-if ! port_open 5432; then
-  ver=$(ls /etc/postgresql | sort -V | tail -n 1)
-  pg_ctlcluster "$ver" main start
-  stops+=("pg_ctlcluster $ver main stop")
-  wait_port 5432
-fi
-su postgres -c "psql -qtAc \"SELECT 1 FROM pg_roles WHERE rolname='backend'\"" | grep -q 1 \
-  || su postgres -c "psql -qc \"CREATE ROLE backend LOGIN CREATEDB PASSWORD 'backend'\""
-
-if ! port_open 1433; then
-  dotnet build stubs/SqlServerStandIn -o stubs/SqlServerStandIn/bin/run -v q -nologo
-  dotnet stubs/SqlServerStandIn/bin/run/SqlServerStandIn.dll > /tmp/sqlserver-standin.log 2>&1 &
-  stops+=("kill $!")
-  wait_port 1433
-fi
-
-if ! port_open 6379; then
-  redis-server --bind 127.0.0.1 --port 6379 --save '' --appendonly no --daemonize no > /tmp/redis-tests.log 2>&1 &
-  stops+=("kill $!")
-  wait_port 6379
-fi
 
 # a new test database each run: the tests make it from sql/schema.sql through dbUpdateManager
 su postgres -c "dropdb --if-exists --force backendtest"
