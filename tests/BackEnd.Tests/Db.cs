@@ -53,6 +53,16 @@ namespace BackEnd.Tests
 
         public static int Esegui(string connStr, string sql, params object[] parametri)
         {
+            return (int)comando(connStr, sql, parametri, cmd => cmd.ExecuteNonQuery());
+        }
+
+        public static object Scalare(string sql, params object[] parametri)
+        {
+            return comando(conn, sql, parametri, cmd => cmd.ExecuteScalar());
+        }
+
+        private static object comando(string connStr, string sql, object[] parametri, Func<SqlCommand, object> esegui)
+        {
             using (var c = new SqlConnection(connStr))
             using (var cmd = new SqlCommand(sql, c))
             {
@@ -61,21 +71,7 @@ namespace BackEnd.Tests
                     cmd.Parameters.AddWithValue((string)parametri[i], parametri[i + 1]);
                 }
                 c.Open();
-                return cmd.ExecuteNonQuery();
-            }
-        }
-
-        public static object Scalare(string sql, params object[] parametri)
-        {
-            using (var c = new SqlConnection(conn))
-            using (var cmd = new SqlCommand(sql, c))
-            {
-                for (int i = 0; i < parametri.Length; i += 2)
-                {
-                    cmd.Parameters.AddWithValue((string)parametri[i], parametri[i + 1]);
-                }
-                c.Open();
-                return cmd.ExecuteScalar();
+                return esegui(cmd);
             }
         }
     }
