@@ -1,8 +1,9 @@
 #!/usr/bin/env bash
 # Sourced by tests/run.sh and example/run.sh: starts, when they are not running, PostgreSQL (with
 # the 'backend' role), the SQL Server stand-in of stubs/ and Redis, all on 127.0.0.1. Each start
-# appends its stop command to the array 'stops', so a caller can stop what it started.
+# appends its stop command to the array 'stops'; stop_services stops, last first, what was started.
 stops=()
+stop_services() { for ((i=${#stops[@]}-1; i>=0; i--)); do eval "${stops[$i]}" >/dev/null 2>&1 || true; done; }
 port_open() { (exec 3<>"/dev/tcp/127.0.0.1/$1") 2>/dev/null; }
 wait_port() { for _ in $(seq 1 100); do port_open "$1" && return 0; sleep 0.2; done; echo "port $1 did not open" >&2; return 1; }
 

@@ -9,7 +9,7 @@ passed=0 failed=0
 check() { if eval "$2"; then passed=$((passed + 1)); else failed=$((failed + 1)); echo "FAILED: $1"; fi; }
 # the services are started here, so that this check stops what it started
 source scripts/services.sh
-trap 'bash example/run.sh stop; for ((i=${#stops[@]}-1; i>=0; i--)); do eval "${stops[$i]}" >/dev/null 2>&1; done; rm -rf "$work"' EXIT
+trap 'bash example/run.sh stop; stop_services; rm -rf "$work"' EXIT
 bash example/run.sh || exit 1
 get() { curl -s -c "$work/c" -b "$work/c" -o "$work/$1" -w "%{http_code} %{redirect_url}" "$base/$2"; }
 login() {

@@ -5,8 +5,7 @@ set -euo pipefail
 cd "$(dirname "$0")/.."
 export MONO_IOMAP=all
 source scripts/services.sh
-cleanup() { for ((i=${#stops[@]}-1; i>=0; i--)); do eval "${stops[$i]}" >/dev/null 2>&1 || true; done; }
-trap cleanup EXIT
+trap stop_services EXIT
 
 # a new test database each run: the tests make it from sql/schema.sql through dbUpdateManager
 su postgres -c "dropdb --if-exists --force backendtest"

@@ -32,7 +32,7 @@ class TdsSession
     const byte PreLogin = 0x12, Login7 = 0x10, SqlBatch = 0x01, Rpc = 0x03, Reply = 0x04;
     const ushort DoneMore = 0x01, DoneError = 0x02, DoneCount = 0x10;
     const ushort CmdSelect = 0xC1, CmdOther = 0xC3;
-    static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 }; // Latin1_General_CI_AS
+    public static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 }; // Latin1_General_CI_AS
 
     readonly TcpClient client;
     readonly NetworkStream net;
@@ -60,7 +60,10 @@ class TdsSession
                 {
                     case PreLogin: Send(PreLoginReply()); break;
                     case Login7: if (!Login(body)) return; break;
-                    case SqlBatch: Send(Execute(Encoding.Unicode.GetString(body, AllHeaders(body), body.Length - AllHeaders(body)), new List<NpgsqlParameter>(), false)); break;
+                    case SqlBatch:
+                        int start = AllHeaders(body);
+                        Send(Execute(Encoding.Unicode.GetString(body, start, body.Length - start), new List<NpgsqlParameter>(), false));
+                        break;
                     case Rpc: RunRpc(body); break;
                     default: { var w = new TokenWriter(); w.Done(0xFD, 0, 0, 0); Send(w.ToArray()); break; }
                 }
@@ -426,7 +429,7 @@ class TokenWriter
                 case Kind.Bit: Byte(0x68); Byte(1); break;
                 case Kind.Float: Byte(0x6D); Byte(8); break;
                 case Kind.DateTime: Byte(0x6F); Byte(8); break;
-                default: Byte(0xE7); UShort(0xFFFF); Bytes(new byte[] { 0x09, 0x04, 0xD0, 0x00, 0x34 }); break;
+                default: Byte(0xE7); UShort(0xFFFF); Bytes(TdsSession.Collation); break;
             }
             BVarChar(reader.GetName(i));
         }
