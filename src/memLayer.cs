@@ -657,14 +657,14 @@ namespace CyraVo
         }
 
         /// <summary>
-        /// Richiede coppia chiave valore da sessione (INT)
+        /// Richiede coppia chiave valore da sessione (LONG)
         /// </summary>
         /// <param name="nomeVar"></param>
-        /// <returns>Variabile richiesta in formato INT, OPPURE stringa 0 nel caso di variabile NULL</returns>
+        /// <returns>Variabile richiesta in formato LONG, OPPURE stringa 0 nel caso di variabile NULL</returns>
         public long LongSessionObj(string nomeVar)
         {
             if (HttpContext.Current.Session[nomeVar] != null)
-                return Convert.ToInt32(HttpContext.Current.Session[nomeVar].ToString());
+                return Convert.ToInt64(HttpContext.Current.Session[nomeVar].ToString());
             return 0;
         }
 

@@ -71,11 +71,13 @@ namespace BackEnd.Tests
             ML.setSessionVal("s", "valore");
             ML.setSessionVal("b", true);
             ML.setSessionVal("n", 7);
+            ML.setSessionVal("l", 9000000000L);
             ML.setSessionVal("d", new DateTime(2024, 5, 6));
             Assert.Equal("valore", ML.StringSessionObj("s"));
             Assert.True(ML.BoolSessionObj("b"));
             Assert.Equal(7, ML.IntSessionObj("n"));
             Assert.Equal(7L, ML.LongSessionObj("n"));
+            Assert.Equal(9000000000L, ML.LongSessionObj("l"));
             Assert.Equal(new DateTime(2024, 5, 6), ML.DateTimeSessionObj("d"));
             Assert.True(ML.isInSessionObject("s"));
             Assert.True(ML.emptySessionVal("s"));
