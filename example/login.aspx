@@ -5,6 +5,7 @@
         if (Request.QueryString["logout"] == "1")
         {
             CyraVo.user_std.UtSn.logOffUtente();
+            Session.Abandon();
         }
     }
 

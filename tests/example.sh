@@ -28,7 +28,8 @@ check "a wrong password shows the translated message" '[ "$(login demo sbagliata
 check "the right password goes on to the page kept in nextPage" '[ "$(login demo demo)" = "302 $base/Default.aspx" ]'
 check "the page shows user, lemma, menu and CdC" '[ "$(get home.html Default.aspx)" = "200 " ] && grep -q "Benvenuto" "$work/home.html" && grep -q "Utente Demo" "$work/home.html" && grep -q "<li>Anagrafiche<ul><li><a href=\"/Default.aspx?vista=clienti\">Clienti</a>" "$work/home.html" && grep -q "<li>Produzione (C2)</li><li>Magazzino (C3)</li>" "$work/home.html"'
 check "the chart image and its legend" 'img=$(grep -o "WebCharts/[^\"]*png" "$work/home.html") && grep -q "1) 50% Produzione" "$work/home.html" && [ "$(get chart.png "$img")" = "200 " ] && [ "$(head -c 4 "$work/chart.png" | tail -c 3)" = "PNG" ]'
-check "logout ends the session" '[ "$(get out.html "login.aspx?logout=1")" = "200 " ] && [ "$(get home.html Default.aspx)" = "302 $base/login.aspx" ]'
+sid() { awk '$6 == "ASP.NET_SessionId" { print $7 }' "$work/c"; }
+check "logout ends the session: back to login, with a new session cookie" 'before=$(sid) && [ "$(get out.html "login.aspx?logout=1")" = "200 " ] && [ "$(get home.html Default.aspx)" = "302 $base/login.aspx" ] && [ -n "$(sid)" ] && [ "$(sid)" != "$before" ]'
 
 echo "example: $passed passed, $failed failed"
 [ "$failed" -eq 0 ]
