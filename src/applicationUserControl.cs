@@ -175,7 +175,7 @@ namespace CyraVo
         protected virtual void SetUpByUserRight()
         {
             PagCorrente();
-            if (_safePages.IndexOf(_paginaCorrente) == -1)
+            if (!inElencoPagine(_safePages, _paginaCorrente))
             {
                 if (!user_std.UtSn.isAuth)
                 {
@@ -189,7 +189,7 @@ namespace CyraVo
                 // verifica accesso al modulo
                 if (!user_std.UtSn.isPageEnabled(_paginaCorrente))
                 {
-                    if (_commonPages.IndexOf(_paginaCorrente) == -1)
+                    if (!inElencoPagine(_commonPages, _paginaCorrente))
                     {
                         logger.lg.scriviLog(string.Format("Errore in SetUpByUserRight: utente {0} non autorizzato per la pagina {1}", user_std.UtSn.utente, _paginaCorrente), tipoLog.STARTUP);
                         Response.Redirect("~/unauthorized.aspx");
@@ -197,6 +197,14 @@ namespace CyraVo
 
                 }
             }
+        }
+
+        /// <summary>
+        /// vero se la pagina (con o senza .aspx) è una delle voci dell'elenco separato da #
+        /// </summary>
+        internal static bool inElencoPagine(string elenco, string pagina)
+        {
+            return Array.IndexOf(elenco.Replace(".aspx", "").Split(new[] { '#' }, StringSplitOptions.RemoveEmptyEntries), pagina.Replace(".aspx", "")) >= 0;
         }
 
         protected virtual void PagCorrente()
@@ -505,7 +513,7 @@ namespace CyraVo
             if (_elencoTop.Rows.Count == 0)
             {
                 // verifico se la pagina non sia tra le sicure...
-                if (_safePages.IndexOf(_paginaCorrente) == -1)
+                if (!inElencoPagine(_safePages, _paginaCorrente))
                 {
                     logger.lg.scriviLog(string.Format("Errore in filtroPosizioneCdC: utente {0} non autorizzato per la pagina {1}", user_std.UtSn.utente, _paginaCorrente), tipoLog.STARTUP);
                     Response.Redirect("~/unauthorized.aspx");
@@ -567,7 +575,7 @@ namespace CyraVo
                     }
                     else if (_tipoEqual == "IN")
                     {
-                        answ = string.Format(" AND ({0} IN ({1}))", _nomeParam.Replace("'", "''"), _valParam.Replace("'", "''"));
+                        answ = string.Format(" AND ({0} IN ({1}))", _nomeParam.Replace("'", "''"), _valParam);
                     }
                     else
                     {
@@ -782,7 +790,9 @@ namespace CyraVo
                 }
                 else
                 {
-
+                    // i pezzi sono le sole voci (POSIZIONE ...): senza la parentesi iniziale e finale del filtro
+                    start = 2;
+                    finish -= 2;
                     int iSize = 0;
                     while (start < finish)
                     {
@@ -811,6 +821,11 @@ namespace CyraVo
         private string recuperaCdC_daFiltro(string filtroCorrente, ref string Filtraggio, ref string _cdcPrec, ref string _cdcCurr)
         {
             DataView _tabella = new DataView(_allCdC, filtroCorrente, "COD_CDC", DataViewRowState.CurrentRows);
+            // riprende l'elenco dei pezzi precedenti, chiuso senza separatore
+            if (Filtraggio != "")
+            {
+                Filtraggio += " , ";
+            }
 
             foreach (DataRowView rigaView in _tabella)
             {
@@ -1149,7 +1164,7 @@ namespace CyraVo
             memLayer.ML.setSessionVal("valNew", "-");
             try
             {
-                answ = confrontoValori.obj.valNew.Split('<').Length;
+                answ = confrontoValori.obj.valOld.Split('<').Length;
 
             }
             catch

@@ -72,10 +72,9 @@ namespace CyraVo
                 if (dominio != "" && utenteLogin != "")
                 {
                     // ok trovato in elenco dispositivi... ora verifico se devo marcare auth...
-                    answ = true;
                     try
                     {
-                        CyraVo.user_std.UtSn.startUpUtente(dominio, utenteLogin);
+                        answ = CyraVo.user_std.UtSn.startUpUtente(dominio, utenteLogin);
                         logger.lg.scriviLog($"Effettuata login da cookie per l'utente {dominio}/{utenteLogin}", tipoLog.INFO);
                     }
                     catch

@@ -20,6 +20,11 @@ namespace CyraVo {
             ML.emptySessionVal("USER_NAME");
             ML.emptySessionVal("DOMINIO");
             ML.emptySessionVal("permessiUtente");
+            ML.emptySessionVal("passwd");
+            ML.emptySessionVal("dirittiUtente");
+            ML.emptySessionVal("permessiUtenteWrite");
+            ML.emptySessionVal("rigaUtente");
+            ML.emptySessionVal("mappaSito");
         }
 
         /// <summary>
@@ -597,6 +602,7 @@ namespace CyraVo {
                 }
             } catch (Exception exc) {
                 lg.scriviLog(string.Format(@"Errore in fase di startUpUtente:{0}{1}", Environment.NewLine, exc), tipoLog.EXCEPTION);
+                logOffUtente();
             }
             return resOk;
         }
@@ -609,21 +615,26 @@ namespace CyraVo {
         /// <returns>TRUE in caso di successo, FALSE se c'è stato un errore </returns>
         public bool startUpUtentePwd(string _username, string _pwd) {
             bool resOk = false;
-            clearAllUserData();
-            if (_username != "" && _pwd != "") {
-                if (checkUserPwd(_username, _pwd)) {
-                    dominio = ML.CRS("defaultDomain");
-                    utente = _username;
-                    this.passwd = _pwd;
-                    setupRigaByUsername();
-                    this.setupLingua();
-                    this.setupDirittiPermessiByUsername();
-                    this.setupMappaSito();
-                    salvaDatiAccessori();
-                    resOk = true;
-                } else {
-                    resOk = false;
+            try {
+                clearAllUserData();
+                if (_username != "" && _pwd != "") {
+                    if (checkUserPwd(_username, _pwd)) {
+                        dominio = ML.CRS("defaultDomain");
+                        utente = _username;
+                        this.passwd = _pwd;
+                        setupRigaByUsername();
+                        this.setupLingua();
+                        this.setupDirittiPermessiByUsername();
+                        this.setupMappaSito();
+                        salvaDatiAccessori();
+                        resOk = true;
+                    } else {
+                        resOk = false;
+                    }
                 }
+            } catch (Exception exc) {
+                lg.scriviLog(string.Format(@"Errore in fase di startUpUtentePwd:{0}{1}", Environment.NewLine, exc), tipoLog.EXCEPTION);
+                logOffUtente();
             }
             return resOk;
         }
@@ -651,16 +662,21 @@ namespace CyraVo {
         /// <returns>TRUE in caso di successo, FALSE se c'è stato un errore </returns>
         public bool startUpUtente(string _dominio, string _username, string cdc) {
             bool resOk = false;
-            clearAllUserData();
-            if (_username != "" && _dominio != "") {
-                this.utente = _username;
-                this.dominio = _dominio;
-                this.setupRiga();
-                this.setupLingua();
-                this.setupDirittiPermessi(cdc);
-                this.setupMappaSito();
-                salvaDatiAccessori();
-                resOk = true;
+            try {
+                clearAllUserData();
+                if (_username != "" && _dominio != "") {
+                    this.utente = _username;
+                    this.dominio = _dominio;
+                    this.setupRiga();
+                    this.setupLingua();
+                    this.setupDirittiPermessi(cdc);
+                    this.setupMappaSito();
+                    salvaDatiAccessori();
+                    resOk = true;
+                }
+            } catch (Exception exc) {
+                lg.scriviLog(string.Format(@"Errore in fase di startUpUtente:{0}{1}", Environment.NewLine, exc), tipoLog.EXCEPTION);
+                logOffUtente();
             }
             return resOk;
         }
@@ -985,19 +1001,21 @@ namespace CyraVo {
 
         public virtual CDCDataTable getEnabledCdc(string cod_modulo) {
             CDCDataTable abilitati = new CDCDataTable();
-            if (ML.isInSessionObject("CdcEnabled4user4module")) {
+            // una voce per utente e modulo
+            string chiave = string.Format("CdcEnabled4{0}4{1}", this.utente, cod_modulo);
+            if (ML.isInSessionObject(chiave)) {
                 if (ML.serializeSession) {
-                    abilitati = DataSetAdapter<CDCDataTable>.convert(ML.dsSessionObj("CdcEnabled4user4module"));
+                    abilitati = DataSetAdapter<CDCDataTable>.convert(ML.dsSessionObj(chiave));
                 } else {
-                    abilitati = (CDCDataTable)ML.objSessionObj("CdcEnabled4user4module");
+                    abilitati = (CDCDataTable)ML.objSessionObj(chiave);
                 }
             } else {
 
                 abilitati = DW.taCdc.getEnabledCDC(this.utente, cod_modulo);
                 if (ML.serializeSession) {
-                    ML.setSessionDataTable("CdcEnabled4user4module", abilitati);
+                    ML.setSessionDataTable(chiave, abilitati);
                 } else {
-                    ML.setSessionVal("CdcEnabled4user4module", abilitati);
+                    ML.setSessionVal(chiave, abilitati);
                 }
             }
             return abilitati;

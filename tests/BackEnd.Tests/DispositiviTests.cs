@@ -74,7 +74,7 @@ namespace BackEnd.Tests
             dap.sendEmailResetHashPassword("ada@prova.it", "hash+1", "Sito");
             var m2 = Posta.Messaggio();
             Assert.Equal("Sito", m2.Headers["Subject"]);
-            Assert.Contains("resetPassword?hash=" + HttpUtility.UrlEncode(devicesAuthProxy.encodeKey("hash+1")) + "&email=ada@prova.it", HttpUtility.HtmlDecode(Posta.Corpo(m2)));
+            Assert.Contains("resetPassword?hash=" + HttpUtility.UrlEncode(devicesAuthProxy.encodeKey("hash+1")) + "&email=" + HttpUtility.UrlEncode("ada@prova.it"), HttpUtility.HtmlDecode(Posta.Corpo(m2)));
 
             Posta.Svuota();
             dap.sendEmailAuthKey("ada@prova.it", "chiave-ada", "Sito");

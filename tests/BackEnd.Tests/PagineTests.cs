@@ -85,6 +85,13 @@ namespace BackEnd.Tests
             Assert.Equal(302, HttpContext.Current.Response.StatusCode);
             Assert.EndsWith("login.aspx", HttpContext.Current.Response.RedirectLocation);
             Assert.Equal("comune", HttpContext.Current.Session["nextPage"]);
+            // "log" è solo una parte di "login.aspx" e la radice non ha nome: nessuna delle due è sicura
+            foreach (string url in new[] { "http://127.0.0.1/app/log.aspx", "http://127.0.0.1/app/" })
+            {
+                Web.Contesto(url);
+                new controlloProva().carica();
+                Assert.Equal(302, HttpContext.Current.Response.StatusCode);
+            }
 
             Web.Contesto("http://127.0.0.1/app/altra.aspx");
             Assert.True(user_std.UtSn.startUpUtente("DOM", "mrossi"));
@@ -125,7 +132,7 @@ namespace BackEnd.Tests
         {
             var uc = new controlloProva();
             Assert.Equal(" AND (NOME = 'D''Angelo')", uc.cond(true, "=", "NOME", "D'Angelo"));
-            Assert.Equal(" AND (COD IN ('A','B'))", uc.cond(true, "IN", "COD", "'A','B'").Replace("''", "'"));
+            Assert.Equal(" AND (COD IN ('A','B'))", uc.cond(true, "IN", "COD", "'A','B'"));
             Assert.Equal(" AND (NOME LIKE '%ros%')", uc.cond(true, "LIKE", "NOME", "ros"));
             Assert.Equal("", uc.cond(false, "=", "NOME", "x"));
             Assert.Equal("", uc.cond(true, "=", "NOME", ""));

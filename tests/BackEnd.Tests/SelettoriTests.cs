@@ -56,6 +56,31 @@ namespace BackEnd.Tests
             Assert.Equal("-", uc.descrCdcDaId("C99"));
         }
 
+        [Fact]
+        public void Con_molti_CdC_autorizzati_il_filtro_lungo_si_legge_a_pezzi()
+        {
+            // 80 CdC con un figlio ciascuno: il filtro delle posizioni supera i 2000 caratteri
+            try
+            {
+                for (int i = 1; i <= 80; i++)
+                {
+                    Db.Esegui(Db.conn, "INSERT INTO CDC (COD_CDC, POSIZIONE) VALUES (@c, @p), (@f, @q)", "@c", $"M{i:00}", "@p", $"7.{i:00}", "@f", $"N{i:00}", "@q", $"7.{i:00}.1");
+                }
+                Db.Esegui(Db.conn, "INSERT INTO UTENTE (DOMINIO, USER_NAME, COD_CDC) VALUES (@d, @u, @c)", "@d", "DOM", "@u", "molti", "@c", "M01");
+                Db.Esegui(Db.conn, "INSERT INTO DIRITTI (USER_NAME, COD_CDC, COD_MODULO, COD_FUNZIONE) SELECT @u, COD_CDC, @m, @f FROM CDC WHERE COD_CDC LIKE @c", "@u", "molti", "@m", "TEST", "@f", "F_MOLTI", "@c", "M%");
+                memLayer.ML.emptyCacheVal("_allCdC");
+                Assert.True(user_std.UtSn.startUpUtente("DOM", "molti"));
+                Assert.Equal(string.Join(" , ", Enumerable.Range(1, 80).Select(i => $"'N{i:00}'")), new controlloProva().elenco);
+            }
+            finally
+            {
+                Db.Esegui(Db.conn, "DELETE FROM CDC WHERE POSIZIONE LIKE @p", "@p", "7.%");
+                Db.Esegui(Db.conn, "DELETE FROM DIRITTI WHERE USER_NAME = @u", "@u", "molti");
+                Db.Esegui(Db.conn, "DELETE FROM UTENTE WHERE USER_NAME = @u", "@u", "molti");
+                memLayer.ML.emptyCacheVal("_allCdC");
+            }
+        }
+
         [Theory]
         [InlineData("false")]
         [InlineData("true")]

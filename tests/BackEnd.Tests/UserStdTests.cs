@@ -59,6 +59,7 @@ namespace BackEnd.Tests
             Assert.True(UtSn.logOffUtente());
             Assert.False(UtSn.isAuth);
             Assert.Equal("", UtSn.CognomeNome);
+            Assert.All(new[] { "dirittiUtente", "permessiUtente", "permessiUtenteWrite", "rigaUtente", "mappaSito" }, k => Assert.False(memLayer.ML.isInSessionObject(k)));
         }
 
         [Fact]
@@ -85,6 +86,12 @@ namespace BackEnd.Tests
             Assert.True(UtSn.isPageEnabled("menuA"));
 
             Assert.False(UtSn.startUpUtente("DOM", ""));
+            Assert.Equal("", UtSn.passwd);
+            // un utente che non è in anagrafica non resta autenticato
+            Assert.False(UtSn.startUpUtente("DOM", "fantasma"));
+            Assert.False(UtSn.isAuth);
+            Assert.False(UtSn.startUpUtente("DOM", "fantasma", "C1"));
+            Assert.False(UtSn.isAuth);
             Assert.True(UtSn.startUpUtente("DOM", "nessuno"));
             Assert.Equal("IT", UtSn.lingua);
             Assert.Empty(UtSn.permessi);
@@ -161,7 +168,7 @@ namespace BackEnd.Tests
             Web.Imposta("serializeSession", serializza);
             Assert.True(UtSn.startUpUtente("DOM", "mrossi"));
             Assert.Equal(new[] { "C1", "C2" }, UtSn.getEnabledCdc("TEST").Select(c => c.COD_CDC).ToArray());
-            Assert.True(memLayer.ML.isInSessionObject("CdcEnabled4user4module"));
+            Assert.True(memLayer.ML.isInSessionObject("CdcEnabled4mrossi4TEST"));
             Db.Esegui(Db.conn, "UPDATE CDC SET DESCRIZIONE = @d WHERE COD_CDC = @c", "@d", "Cambiata", "@c", "C1");
             try
             {
@@ -171,6 +178,9 @@ namespace BackEnd.Tests
             {
                 Db.Esegui(Db.conn, "UPDATE CDC SET DESCRIZIONE = @d WHERE COD_CDC = @c", "@d", "Sede", "@c", "C1");
             }
+            // un altro utente nella stessa sessione ha il suo elenco
+            Assert.True(UtSn.startUpUtente("DOM", "jsmith"));
+            Assert.Equal(new[] { "C4" }, UtSn.getEnabledCdc("TEST").Select(c => c.COD_CDC).ToArray());
         }
     }
 }
