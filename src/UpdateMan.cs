@@ -30,7 +30,10 @@ namespace CyraVo
             xmlDoc.XmlResolver = null;
             try
             {
-                xmlDoc.Load(((HttpWebResponse)WebRequest.CreateHttp(remoteUrl).GetResponse()).GetResponseStream());
+                using (var risposta = (HttpWebResponse)WebRequest.CreateHttp(remoteUrl).GetResponse())
+                {
+                    xmlDoc.Load(risposta.GetResponseStream());
+                }
                 var node = xmlDoc.SelectNodes("item");
 
                 if (node != null)
@@ -89,8 +92,10 @@ namespace CyraVo
                     dwPath = $"{localRepo}\\{packName}_Build_{argsRemoto.CurrentVersion}.zip";
                     srcPath = $"{localRepo}\\{packName}.zip";
                     // download da remoto e salvo
-                    WebClient myWebClient = new WebClient();
-                    myWebClient.DownloadFile(argsRemoto.DownloadURL, dwPath);
+                    using (WebClient myWebClient = new WebClient())
+                    {
+                        myWebClient.DownloadFile(argsRemoto.DownloadURL, dwPath);
+                    }
                     // scrivo su file
                     File.Copy(dwPath, srcPath, true);
                     //imposto output

@@ -38,7 +38,7 @@ namespace CyraVo
             fileMover.obj.setDirectory(_sqlScriptDir);
 
             // carica istruzioni SQL e splitta per GO\r\n
-            string fileSql = (fileMover.obj.scaricaFileString(nomeFile)).Replace("???", "");
+            string fileSql = (fileMover.obj.scaricaFileString(nomeFile))?.Replace("???", "");
 
             try
             {
@@ -62,6 +62,18 @@ namespace CyraVo
 
                     // cerco fine brano...
                     posTemp = fileSql.IndexOf("GO\r\n");
+                }
+                // ultimo brano, senza GO o con GO senza fine riga
+                cmdLine = fileSql.TrimEnd();
+                if (cmdLine == "GO" || cmdLine.EndsWith("\nGO"))
+                {
+                    cmdLine = cmdLine.Remove(cmdLine.Length - 2);
+                }
+                if (cmdLine.Trim() != "")
+                {
+                    cmd.CommandText = cmdLine;
+                    cmd.CommandTimeout = timeout;
+                    cmd.ExecuteNonQuery();
                 }
                 logger.lg.scriviLog(string.Format("Completata esecuzione SQL {0} in {1} msec", nomeFile, (DateTime.Now.Subtract(t0)).TotalMilliseconds), tipoLog.INFO);
                 valRit = true;
@@ -100,8 +112,8 @@ namespace CyraVo
             bool valRit = true;
 
 
-            // ciclo su tutte le REV DA A...
-            for (int rev = revFrom; rev < revTo + 1; rev++)
+            // ciclo su tutte le REV DA A, fermandosi alla prima che fallisce
+            for (int rev = revFrom; rev < revTo + 1 && valRit; rev++)
             {
                 // scarica SQL da eseguire...
                 valRit &= execSql(string.Format(_sqlFileFormat, nomeDB, rev), timeout);

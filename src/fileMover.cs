@@ -126,7 +126,7 @@ namespace CyraVo
         {
             try
             {
-                return (new FileInfo(HttpContext.Current.Server.MapPath(_path + _nomeFile)));
+                return (new FileInfo(HttpContext.Current.Server.MapPath(_path + "\\" + _nomeFile)));
             }
             catch
             {
@@ -451,7 +451,8 @@ namespace CyraVo
         /// <returns>string con il contenuto del file</returns>
         public string scaricaFileString(string _nomeFile)
         {
-            return byteToStr(scaricaFile(_nomeFile));
+            byte[] contenuto = scaricaFile(_nomeFile);
+            return contenuto == null ? null : byteToStr(contenuto);
         }//scaricaFile
 
 
@@ -537,12 +538,12 @@ namespace CyraVo
 
         protected byte[] strToByte(string _val)
         {
-            return new ASCIIEncoding().GetBytes(_val);
+            return new UTF8Encoding(false).GetBytes(_val);
         }
 
         protected string byteToStr(byte[] _array)
         {
-            return new ASCIIEncoding().GetString(_array);
+            return new UTF8Encoding(false).GetString(_array);
         }
 
 
@@ -631,8 +632,15 @@ namespace CyraVo
             catch (Exception e)
             {
                 Console.WriteLine("{0} Exception caught.", e);
-                _f1.CopyTo(_pathTo + _nomeFileDest, true);
-                retVal = true;
+                try
+                {
+                    _f1.CopyTo(_pathTo + _nomeFileDest, true);
+                    retVal = true;
+                }
+                catch (Exception e2)
+                {
+                    Console.WriteLine("{0} Exception caught.", e2);
+                }
             }
 
             return retVal;
@@ -680,15 +688,14 @@ namespace CyraVo
             ProcessStartInfo ProcessInfo;
             Process Process;
 
-            ProcessInfo = new ProcessStartInfo(Command);
+            ProcessInfo = infoComando(Command);
             ProcessInfo.CreateNoWindow = false;
             ProcessInfo.UseShellExecute = true;
             ProcessInfo.WorkingDirectory = workDir;
 
             Process = Process.Start(ProcessInfo);
-            Process.WaitForExit(Timeout);
-
-            int ExitCode = Process.ExitCode;
+            // -1 se il comando è ancora in corso allo scadere del timeout
+            int ExitCode = Process.WaitForExit(Timeout) ? Process.ExitCode : -1;
             Process.Close();
 
             return ExitCode;
@@ -706,12 +713,22 @@ namespace CyraVo
             ProcessStartInfo ProcessInfo;
             Process Process;
 
-            ProcessInfo = new ProcessStartInfo(Command);
+            ProcessInfo = infoComando(Command);
             ProcessInfo.CreateNoWindow = false;
             ProcessInfo.UseShellExecute = true;
             ProcessInfo.WorkingDirectory = workDir;
 
             Process = Process.Start(ProcessInfo);
+        }
+
+        /// <summary>
+        /// separa il programma (tra virgolette se ha spazi) dai suoi parametri
+        /// </summary>
+        /// <param name="Command">Comando completo di parametri</param>
+        private static ProcessStartInfo infoComando(string Command)
+        {
+            string[] parti = Command.StartsWith("\"") ? Command.Substring(1).Split(new[] { '"' }, 2) : Command.Split(new[] { ' ' }, 2);
+            return new ProcessStartInfo(parti[0], parti.Length > 1 ? parti[1].Trim() : "");
         }
 
 
@@ -828,6 +845,11 @@ namespace CyraVo
                     ZipEntry entry;
                     foreach (FileInfo f in elencoFiles_FI(regExp))
                     {
+                        // lo zip in uscita sta nella stessa cartella: non va in sé stesso
+                        if (f.FullName == Path.GetFullPath(outFile))
+                        {
+                            continue;
+                        }
                         entry = new ZipEntry(Path.GetFileName(f.FullName));
                         entry.DateTime = DateTime.Now;
                         zipOutputStream.PutNextEntry(entry);
@@ -877,7 +899,7 @@ namespace CyraVo
                                 if (zipentry.Name != String.Empty)
                                 {
                                     string outputfilepath = OutputPathOfFolder + "\\" + zipentry.Name;
-                                    if (File.Exists(outputfilepath) == false)
+                                    if (File.Exists(outputfilepath) == false && inCartella(OutputPathOfFolder, outputfilepath))
                                     {
                                         using (FileStream streamwriter = File.Create(outputfilepath))
                                         {
@@ -903,7 +925,7 @@ namespace CyraVo
                             else if (zipentry.IsDirectory == true)
                             {
                                 string newdirectoryname = OutputPathOfFolder + "\\" + zipentry.Name;
-                                if (Directory.Exists(newdirectoryname) == false)
+                                if (Directory.Exists(newdirectoryname) == false && inCartella(OutputPathOfFolder, newdirectoryname))
                                     Directory.CreateDirectory(newdirectoryname);
                             }
                         }
@@ -920,6 +942,17 @@ namespace CyraVo
 
             return retVal;
         }//UnZipFile
+
+        /// <summary>
+        /// vero se il percorso (anche con .. o separatori \) resta dentro la cartella: le voci di uno zip
+        /// che ne escono non si estraggono
+        /// </summary>
+        private static bool inCartella(string cartella, string percorso)
+        {
+            char sep = Path.DirectorySeparatorChar;
+            string radice = Path.GetFullPath(cartella.Replace('\\', sep)).TrimEnd(sep) + sep;
+            return Path.GetFullPath(percorso.Replace('\\', sep)).StartsWith(radice);
+        }
 
         /// <summary>
         /// Metodo che unzippa un singolo file da un file zip contenente n file
@@ -946,7 +979,7 @@ namespace CyraVo
                                 if (zipentry.Name == file2unzip)
                                 {
                                     string outputfilepath = OutputPathOfFolder + "\\" + zipentry.Name;
-                                    if (File.Exists(outputfilepath) == false)
+                                    if (File.Exists(outputfilepath) == false && inCartella(OutputPathOfFolder, outputfilepath))
                                     {
                                         using (FileStream streamwriter = File.Create(outputfilepath))
                                         {
@@ -972,7 +1005,7 @@ namespace CyraVo
                             else if (zipentry.IsDirectory == true)
                             {
                                 string newdirectoryname = OutputPathOfFolder + "\\" + zipentry.Name;
-                                if (Directory.Exists(newdirectoryname) == false)
+                                if (Directory.Exists(newdirectoryname) == false && inCartella(OutputPathOfFolder, newdirectoryname))
                                     Directory.CreateDirectory(newdirectoryname);
                             }
                         }

@@ -42,6 +42,12 @@ namespace BackEnd.Tests
 
             Assert.False(mgr.execSql("rev_3.sql", 30));
             Assert.False(mgr.updateDbToRev("rev", 3, 3, 30));
+            // dopo una revisione fallita le successive non si applicano; l'ultima istruzione senza GO si esegue
+            File.WriteAllText(Path.Combine(cartella, "rev_4.sql"), "INSERT INTO T_rev (id, nome) VALUES (4, 'quattro')\r\nGO\r\nINSERT INTO T_rev (id, nome) VALUES (5, 'cinque')");
+            Assert.False(mgr.updateDbToRev("rev", 3, 4, 30));
+            Assert.Equal(0, System.Convert.ToInt32(Db.Scalare("SELECT COUNT(*) FROM T_rev WHERE id = 4")));
+            Assert.True(mgr.execSql("rev_4.sql", 30));
+            Assert.Equal("cinque", Db.Scalare("SELECT nome FROM T_rev WHERE id = @id", "@id", 5));
         }
     }
 }

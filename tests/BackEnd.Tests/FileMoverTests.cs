@@ -56,6 +56,10 @@ namespace BackEnd.Tests
             Assert.True(fm.salvaFileString("testo.txt", "secondo"));
             Assert.Equal("secondo", fm.scaricaFileString("testo.txt"));
             Assert.Null(fm.scaricaFile("manca.txt"));
+            Assert.Null(fm.scaricaFileString("manca.txt"));
+            Assert.True(fm.salvaFileString("accenti.txt", "perché più"));
+            Assert.Equal("perché più", fm.scaricaFileString("accenti.txt"));
+            Assert.Equal("perché più", File.ReadAllText(dir + "accenti.txt"));
             Assert.True(fm.fileExist("testo.txt"));
             Assert.False(fm.fileExist("manca.txt"));
             string altra = dir + "altra/";
@@ -67,6 +71,7 @@ namespace BackEnd.Tests
             string copie = dir + "copie";
             Assert.True(fm.copiaFile(altra, copie, "nota.txt"));
             Assert.True(fm.copiaFile(altra, copie, "nota.txt", "nota2.txt"));
+            Assert.False(fm.copiaFile(altra, copie, "manca.txt", "manca2.txt"));
             Assert.True(fm.muoviFile(altra, copie, "dati.bin"));
             Assert.Equal(new[] { "dati.bin", "nota.txt", "nota2.txt" }, Directory.GetFiles(copie).Select(Path.GetFileName).OrderBy(n => n).ToArray());
             Assert.False(File.Exists(altra + "dati.bin"));
@@ -95,6 +100,9 @@ namespace BackEnd.Tests
             Assert.Equal(new[] { "tre.csv" }, nomiZip(dir + "tre.csv.zip"));
             Assert.True(fm.zippaFilesByRegExp("*.txt", "testi.zip"));
             Assert.Equal(new[] { "due.txt", "uno.txt" }, nomiZip(dir + "testi.zip"));
+            // lo zip in uscita è tra i file del filtro
+            Assert.True(fm.zippaFilesByRegExp("*.zip", "zips.zip"));
+            Assert.Equal(new[] { "testi.zip", "tre.csv.zip", "uno.txt.zip" }, nomiZip(dir + "zips.zip"));
 
             string estratti = dir + "estratti/";
             Directory.CreateDirectory(estratti);
@@ -109,6 +117,14 @@ namespace BackEnd.Tests
             Assert.True(fileMover.UnZipSingleFile(estratti + "testi.zip", "due.txt"));
             Assert.True(File.Exists(estratti + "due.txt"));
             Assert.False(File.Exists(estratti + "uno.txt"));
+            // una voce che risale di cartella non esce da quella dello zip
+            using (var z = new ZipOutputStream(File.Create(estratti + "fuori.zip")))
+            {
+                z.PutNextEntry(new ZipEntry("../fuori.txt"));
+                z.Write(new byte[] { 1 }, 0, 1);
+            }
+            fileMover.UnZipFile(estratti + "fuori.zip");
+            Assert.False(File.Exists(dir + "fuori.txt"));
             File.WriteAllText(estratti + "rotto.zip", "non uno zip");
             Assert.False(fileMover.UnZipFile(estratti + "rotto.zip"));
         }
@@ -136,6 +152,8 @@ namespace BackEnd.Tests
             System.Diagnostics.Process.Start("/bin/chmod", "+x " + dir + "esci.sh " + dir + "lancia.sh").WaitForExit();
             Assert.Equal(3, fileMover.ExecuteCommand(dir, dir + "esci.sh", 5000));
             Assert.True(File.Exists(dir + "lanciato.txt"));
+            Assert.Equal(4, fileMover.ExecuteCommand(dir, "/bin/sh -c \"exit 4\"", 5000));
+            Assert.Equal(-1, fileMover.ExecuteCommand(dir, "/bin/sleep 3", 100));
             fileMover.LaunchCommand(dir, dir + "lancia.sh", 5000);
             for (int i = 0; i < 50 && !File.Exists(dir + "lanciato2.txt"); i++) Thread.Sleep(100);
             Assert.True(File.Exists(dir + "lanciato2.txt"));
