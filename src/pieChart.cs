@@ -43,8 +43,9 @@ namespace CyraVo {
             set { _minPercent = value; }
         }
         public DataLayer_generic.serieDatiDataTable serie {
-            get { return (DataLayer_generic.serieDatiDataTable)HttpContext.Current.Session["serie"]; }
-            set { HttpContext.Current.Session["serie"] = value; }
+            // una voce di sessione per ogni grafico della pagina
+            get { return (DataLayer_generic.serieDatiDataTable)HttpContext.Current.Session["serie" + UniqueID]; }
+            set { HttpContext.Current.Session["serie" + UniqueID] = value; }
         }
         [Bindable(true), Category("Appearance"), DefaultValue(""), Localizable(true)]
         public string Text {
@@ -71,8 +72,7 @@ namespace CyraVo {
                 Draw2DPieChart(ref objGraphics);
             }
 
-            Random rValue = new Random();
-            string outFile = string.Format("./WebCharts/{0}_{1}.png", DateTime.Now.Ticks, rValue.Next(99));
+            string outFile = string.Format("./WebCharts/{0}_{1}.png", DateTime.Now.Ticks, Guid.NewGuid().ToString("N"));
             objBitmap.Save(HttpContext.Current.Server.MapPath(outFile), System.Drawing.Imaging.ImageFormat.Png);
             objGraphics.Dispose();
             objBitmap.Dispose();
@@ -104,7 +104,7 @@ namespace CyraVo {
                     double sogliaDGraf = 0;
                     foreach (DataLayer_generic.serieDatiRow riga in serie) {
                         if ((riga.valore / itemSum) > _minPercent) {
-                            answ += string.Format("{2}) {0:#%} {1}<br />", riga.valore / itemSum, riga.label, j);
+                            answ += string.Format("{2}) {0:#%} {1}<br />", riga.valore / itemSum, HttpUtility.HtmlEncode(riga.label), j);
                             j++;
                             sogliaDGraf += riga.valore;
                         }
@@ -168,61 +168,60 @@ namespace CyraVo {
                             counter++;
                             intAngoloPartenza = intAngoloPartenza + fltPercentualeSlice;
                         }
-                        if (intAngoloPartenza < 360) {// spacer
-                            fltPercentualeSlice = 360 - intAngoloPartenza;
-                            myBrush.Color = Color.White;
-                            objGraphics.FillPie(myBrush, 0, 0, width - 2 * _padding, height - 2 * _padding, (float)intAngoloPartenza, (float)fltPercentualeSlice);
-
-                            lx = (float)(cx + Math.Cos(intAngoloPartenza / 180 * Math.PI) * rx);
-                            ly = (float)(cy + Math.Sin(intAngoloPartenza / 180 * Math.PI) * rx);
-                            objGraphics.DrawLine(blackPen, cx, cy, lx, ly);
-                            x = (float)(width / 2 - 2 * _padding + Math.Cos((intAngoloPartenza + fltPercentualeSlice / 2) / 180 * Math.PI) * (width / 3));
-                            y = (float)(height / 2 - 2 * _padding + Math.Sin((intAngoloPartenza + fltPercentualeSlice / 2) / 180 * Math.PI) * (height / 3));
-
-                            //draw text for this slice
-                            objGraphics.DrawString(counter.ToString(), fStandard, blackBrush, x, y);
-                        }
-                        // draw central line
-                        objGraphics.DrawLine(blackPen, cx, cy, cx + rx, cy);
-
-                        // draw pie border
-                        objGraphics.DrawEllipse(blackPen, 0, 0, width - 2 * _padding, height - 2 * _padding);
                     }
+                    if (intAngoloPartenza < 360) {// spacer
+                        fltPercentualeSlice = 360 - intAngoloPartenza;
+                        myBrush.Color = Color.White;
+                        objGraphics.FillPie(myBrush, 0, 0, width - 2 * _padding, height - 2 * _padding, (float)intAngoloPartenza, (float)fltPercentualeSlice);
+
+                        lx = (float)(cx + Math.Cos(intAngoloPartenza / 180 * Math.PI) * rx);
+                        ly = (float)(cy + Math.Sin(intAngoloPartenza / 180 * Math.PI) * rx);
+                        objGraphics.DrawLine(blackPen, cx, cy, lx, ly);
+                        x = (float)(width / 2 - 2 * _padding + Math.Cos((intAngoloPartenza + fltPercentualeSlice / 2) / 180 * Math.PI) * (width / 3));
+                        y = (float)(height / 2 - 2 * _padding + Math.Sin((intAngoloPartenza + fltPercentualeSlice / 2) / 180 * Math.PI) * (height / 3));
+
+                        //draw text for this slice
+                        objGraphics.DrawString(counter.ToString(), fStandard, blackBrush, x, y);
+                    }
+                    // draw central line
+                    objGraphics.DrawLine(blackPen, cx, cy, cx + rx, cy);
+
+                    // draw pie border
+                    objGraphics.DrawEllipse(blackPen, 0, 0, width - 2 * _padding, height - 2 * _padding);
+                    myBrush.Dispose();
+                    blackBrush.Dispose();
+                    fStandard.Dispose();
+                    blackPen.Dispose();
                 } catch { }
             }
         }
 
         protected void Draw3DPieChart(ref System.Drawing.Graphics objGraphics) {
-            int i, j;
-            int start_x = 50;
-            int start_y = 20;
-            int end_angle = 0;
-            int start_angle = 45; // primo slice
-            System.Drawing.SolidBrush myBrush = new System.Drawing.SolidBrush(System.Drawing.Color.Aqua);
-            System.Random numGen = new System.Random();
-            objGraphics.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
-            for (i = 0; i <= 315; i += 45) {
-                end_angle = (i + 180) % 360;
-                myBrush.Color = Color.FromArgb(numGen.Next(255), numGen.Next(255), numGen.Next(255));
-                if (end_angle < 135 || end_angle == 180) {
-                    for (j = 0; j < 10; j++)
-                    {// draw "dish"
-                        objGraphics.FillPie(new System.Drawing.Drawing2D.HatchBrush(System.Drawing.Drawing2D.HatchStyle.Percent50, myBrush.Color), start_x, start_y + j, width, height, end_angle, start_angle);
+            int j;
+            int start_x = _padding;
+            int start_y = _padding;
+            int spessore = 10; // altezza del bordo 3D
+            float end_angle; // inizio dello slice
+            float start_angle; // ampiezza dello slice
+            double itemSum = 1;
+            if (serie != null) {
+                try {
+                    itemSum = Convert.ToDouble(serie.Compute(" SUM(valore)", ""));
+                    objGraphics.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
+                    // dal basso verso l'alto: il bordo 3D ("dish") a strati tratteggiati, poi (j = 0) il piano degli slice
+                    for (j = spessore; j >= 0; j--) {
+                        end_angle = 0;
+                        foreach (DataLayer_generic.serieDatiRow riga in serie) {
+                            if ((riga.valore / itemSum) > _minPercent) {
+                                start_angle = (float)(riga.valore / itemSum * 360.0);
+                                using (Brush myBrush = j == 0 ? (Brush)new SolidBrush(colorFromString(riga.colore)) : new System.Drawing.Drawing2D.HatchBrush(System.Drawing.Drawing2D.HatchStyle.Percent50, colorFromString(riga.colore))) {
+                                    objGraphics.FillPie(myBrush, start_x, start_y + j, width - 2 * _padding, height - 2 * _padding - spessore, end_angle, start_angle);
+                                }
+                                end_angle += start_angle;
+                            }
+                        }
                     }
-                }
-                // draw top of slice
-                if (end_angle == 135) {
-                    for (j = 0; j < 10; j++)
-                    {// draw "dish"
-                        objGraphics.FillPie(new System.Drawing.Drawing2D.HatchBrush(System.Drawing.Drawing2D.HatchStyle.Percent50, myBrush.Color), start_x - 30, start_y + j + 15, width, height, end_angle, start_angle);
-                    }
-                    // draw 3D edge of slice
-                    objGraphics.FillPie(myBrush, start_x - 30, start_y + 15, width, height, end_angle, start_angle);
-                } else // draw top of slice
-                  {
-                    // draw 3D edge of slice
-                    objGraphics.FillPie(myBrush, start_x, start_y, width, height, end_angle, start_angle);
-                }
+                } catch { }
             }
         }
 
