@@ -89,17 +89,16 @@ namespace CyraVo {
                         // Create a display string for the supported IP versions.
                         if (adapter.Supports(NetworkInterfaceComponent.IPv4)) {
                             versions = "IPv4";
-                            // The addresses listed under the "IPv4 address" label are the DHCP
-                            // server addresses of the adapter, so adapters without DHCP print no
-                            // such line.
-                            IPAddressCollection dnsServers = adapter.GetIPProperties().DhcpServerAddresses;
+                            // The DHCP server addresses of the adapter, so adapters without DHCP
+                            // print no such line.
+                            IPAddressCollection dhcpServers = adapter.GetIPProperties().DhcpServerAddresses;
                             /// if any result?
-                            if (dnsServers.Count > 0) {
+                            if (dhcpServers.Count > 0) {
                                 // This writes the adapter name to the console as a side effect,
                                 // separately from the returned text.
                                 Console.WriteLine(adapter.Description);
-                                foreach (IPAddress dns in dnsServers) {
-                                    answ += $"  IPv4 address ............................ : {dns}".addLine();
+                                foreach (IPAddress dhcp in dhcpServers) {
+                                    answ += $"  DHCP server ............................. : {dhcp}".addLine();
                                 }
                             }
                         }
@@ -197,7 +196,7 @@ namespace CyraVo {
             string answ = "";
 
             answ += $"ping to target: {target}".addLine();
-            Ping pingSender = new Ping {
+            using Ping pingSender = new Ping {
             };
 
             // DontFragment asks that the echo not be split, so a path with a smaller MTU reports a

@@ -61,7 +61,7 @@ namespace CyraVo
             for (int i = 0; i < valore.Length; i++)
             {
                 // recupera posizione char in lista...
-                cifra = baseCharList.IndexOf(valore[valore.Length - i - 1]);
+                cifra = baseCharList.IndexOf(char.ToUpperInvariant(valore[valore.Length - i - 1]));
 
                 // calcolo fattore di scala
                 scala = Convert.ToInt32(Math.Pow(Convert.ToDouble(nBase), Convert.ToDouble(i)));

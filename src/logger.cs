@@ -27,6 +27,7 @@ namespace CyraVo
         // shrink folder to respect max size option
         protected bool _doShrinkFolder;
         private static DateTime lastDirCheck;
+        private static readonly object shrinkLock = new object();
 
         // log also diagnostics infos on EXCEPTION errors
         protected bool enableDumpDiag;
@@ -43,7 +44,8 @@ namespace CyraVo
             }
             catch
             {
-                _logBaseDir = @"~/logs/";
+                // fuori da un host web ~/logs/ è la cartella logs dell'applicazione
+                _logBaseDir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "logs") + Path.DirectorySeparatorChar;
             }
             // max MB
             this._logMaxMb = 100;
@@ -222,11 +224,14 @@ namespace CyraVo
             string _testoLog = string.Format("{0:H:mm:ss ffff} \t{1}", DateTime.Now, _testoPre.Replace("<br>", Environment.NewLine).Replace("<br/>", Environment.NewLine).Replace("<br />", Environment.NewLine));
 
             // This runs at most once a day per process, and only on writes that pass the veto. It
-            // runs before the append, on the caller's thread.
-            if (_doShrinkFolder && lastDirCheck.AddDays(1) < DateTime.Now)
+            // runs before the append, on the caller's thread, one thread at a time.
+            lock (shrinkLock)
             {
-                shrinkDir();
-                lastDirCheck = DateTime.Now;
+                if (_doShrinkFolder && lastDirCheck.AddDays(1) < DateTime.Now)
+                {
+                    shrinkDir();
+                    lastDirCheck = DateTime.Now;
+                }
             }
             answ = WriteToFileThreadSafe(_logfileName, _testoLog);
             return answ;

@@ -176,14 +176,15 @@ namespace CyraVo
                     // even if the DB has changed since, until its TTL removes it.
                     if (redKeyPresent(ACBH))
                     {
-                        // A new dictionary is built and then assigned, so a failure part-way
-                        // through leaves AppConf partially filled, not null.
-                        AppConf = new Dictionary<string, string>();
+                        // A new dictionary is filled and only then assigned, so readers never see
+                        // it empty or partial, and a failure part-way through leaves the old AppConf.
+                        Dictionary<string, string> nuovaConf = new Dictionary<string, string>();
                         // leggo da redis e ripopolo AppConf come dizionario
                         foreach (KeyValuePair<string, string> elem in redGetHash(ACBH))
                         {
-                            AppConf.Add(elem.Key, elem.Value);
+                            nuovaConf.Add(elem.Key, elem.Value);
                         }
+                        AppConf = nuovaConf;
                     }
                     else
                     {
@@ -260,7 +261,12 @@ namespace CyraVo
                 int minAge = 5;
                 try
                 {
-                    minAge = confReadInt("maxAgeAppConf_min");
+                    // confReadInt dà -1 se manca: resta il default
+                    int letto = confReadInt("maxAgeAppConf_min");
+                    if (letto >= 0)
+                    {
+                        minAge = letto;
+                    }
                 }
                 catch (Exception Ex)
                 {
@@ -985,9 +991,8 @@ namespace CyraVo
             bool currBoolean = false;
             if (cacheOnRedis)
             {
-                // The Redis string is parsed as JSON first. Values written by setCacheVal are
-                // ToString text, not JSON.
-                bool.TryParse(Newtonsoft.Json.JsonConvert.DeserializeObject(getRSV(redHash(nomeVar))).ToString(), out currBoolean);
+                // setCacheVal writes ToString text ("True"); a missing key gives null, read as false.
+                bool.TryParse(getRSV(redHash(nomeVar)), out currBoolean);
             }
             else
             {
@@ -1009,9 +1014,8 @@ namespace CyraVo
             string currString = "";
             if (cacheOnRedis)
             {
-                // On Redis the stored text goes through JSON deserialisation before ToString, so
-                // the returned string may differ from what was stored.
-                currString = Newtonsoft.Json.JsonConvert.DeserializeObject(getRSV(redHash(nomeVar))).ToString();
+                // On Redis the stored ToString text is returned as it is, "" for a missing key.
+                currString = getRSV(redHash(nomeVar)) ?? "";
             }
             else
             {
@@ -1078,9 +1082,8 @@ namespace CyraVo
             bool result = false;
             if (cacheOnRedis)
             {
-                // On Redis the result stays false even after a successful delete. Only the
-                // in-process path reports true.
-                redDelKey(redHash(nomeVar));
+                // On Redis the result is the one of redDelKey, true also when the key was absent.
+                result = redDelKey(redHash(nomeVar));
             }
             else
             {
@@ -1729,11 +1732,11 @@ namespace CyraVo
         public bool redSaveHashList(string hashKey, List<KeyValuePair<string, string>> hashListKVP)
         {
             bool result = false;
-            // Uses the default database instead of the cache property, so the configured redisDb
-            // is ignored here. Nothing is written while the multiplexer is disconnected.
+            // Uses the database of the cache property (redisDb). Nothing is written while the
+            // multiplexer is disconnected.
             if (connRedis.IsConnected)
             {
-                IDatabase cache = connRedis.GetDatabase();
+                IDatabase cache = this.cache;
                 try
                 {
                     RedisKey hKey = hashKey;
@@ -1856,9 +1859,9 @@ namespace CyraVo
                 foreach (var element in connRedis.GetEndPoints())
                 {
                     IServer srv = connRedis.GetServer(element);
-                    // Counts database 0 only, whatever redisDb says. The 10 is the SCAN page size,
-                    // not a limit on the count.
-                    var keys = srv.Keys(0, keyPattern, 10);
+                    // Counts the database of the cache property (redisDb). The 10 is the SCAN page
+                    // size, not a limit on the count.
+                    var keys = srv.Keys(cache.Database, keyPattern, 10);
                     foreach (var item in keys)
                     {
                         result++;
@@ -1879,9 +1882,9 @@ namespace CyraVo
                     foreach (var element in connRedis.GetEndPoints())
                     {
                         IServer srv = connRedis.GetServer(element);
-                        // Sums DBSIZE of database 0 across all endpoints. Replicas count the same
-                        // keys again.
-                        result += srv.DatabaseSize(0);
+                        // Sums DBSIZE of the cache property's database across all endpoints. Replicas
+                        // count the same keys again.
+                        result += srv.DatabaseSize(cache.Database);
                     }
                 }
                 catch { }
@@ -1912,7 +1915,7 @@ namespace CyraVo
                 foreach (var element in connRedis.GetEndPoints())
                 {
                     IServer srv = connRedis.GetServer(element);
-                    var keys = srv.Keys(0, keyPattern, 10);
+                    var keys = srv.Keys(cache.Database, keyPattern, 10);
                     foreach (var item in keys)
                     {
                         keysIn[i] = item;

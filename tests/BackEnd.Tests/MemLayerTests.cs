@@ -44,6 +44,16 @@ namespace BackEnd.Tests
             ML.AppConf.Clear();
             ML.resetAppConf();
             Assert.Equal("cambiato", ML.AppConf["prova_s"]);
+            // senza maxAgeAppConf_min l'hash scade dopo i 5 minuti di default
+            Web.Imposta("maxAgeAppConf_min", null);
+            try
+            {
+                Assert.Equal(300, ML.maxAgeAppConf);
+            }
+            finally
+            {
+                Web.Imposta("maxAgeAppConf_min", "5");
+            }
         }
     }
 
@@ -166,17 +176,19 @@ namespace BackEnd.Tests
             Assert.False(ML.isInCacheObject("c_testo"));
 
             Assert.True(ML.setCacheVal("c_testo", "123", true));
-            // su Redis si legge come JSON il testo salvato, in processo l'oggetto stesso
-            Assert.True(ML.setCacheVal("c_flag", suRedis == "true" ? (object)"true" : true, true));
+            Assert.True(ML.setCacheVal("c_flag", true, true));
             Assert.True(ML.setCacheVal("c_libero", "ciao"));
             Assert.True(ML.isInCacheObject("c_testo"));
             Assert.Equal("123", ML.StringCacheObj("c_testo"));
             Assert.True(ML.BoolCacheObj("c_flag"));
             Assert.Equal("ciao", ML.objCacheObj("c_libero").ToString());
+            Assert.Equal("ciao", ML.StringCacheObj("c_libero"));
+            Assert.Equal("", ML.StringCacheObj("c_manca"));
+            Assert.False(ML.BoolCacheObj("c_manca"));
             Assert.Equal(new[] { "c_testo", "c_flag" }, ML.tabelleInCache.Keys.ToArray());
             Assert.Equal(suRedis == "true", ML.redKeyPresentSz(ML.redHash("c_testo")));
 
-            ML.emptyCacheVal("c_libero");
+            Assert.True(ML.emptyCacheVal("c_libero"));
             Assert.False(ML.isInCacheObject("c_libero"));
 
             ML.flushRegisteredCache();
@@ -189,6 +201,25 @@ namespace BackEnd.Tests
     public class MemLayerRedisTests : Prova
     {
         private readonly memLayer ML = memLayer.ML;
+
+        /// <summary>un memLayer nuovo, che legge redisDb alla prima richiesta del database</summary>
+        private class memLayerNuovo : memLayer { }
+
+        [Fact]
+        public void Con_redisDb_diverso_da_zero_contatori_e_hash_usano_quel_database()
+        {
+            var ml1 = new memLayerNuovo();
+            Web.Imposta("redisDb", "1", ml1);
+            ML.redFlushKey("t5:");
+            ml1.redFlushKey("t5:");
+
+            ml1.setRSV("t5:a", "7");
+            Assert.Equal(1, ml1.redCountKey("t5:*"));
+            Assert.Equal(7, ml1.redGetCounterByKey("t5:*", memLayer.kvpOrderBy.KeyAsc).Single().Value);
+            Assert.True(ml1.redSaveHashList("t5:h", new List<KeyValuePair<string, string>> { new KeyValuePair<string, string>("x", "9") }));
+            Assert.Equal("9", ml1.redGetHashField("t5:h", "x"));
+            Assert.Equal(0, ML.redCountKey("t5:*"));
+        }
 
         [Fact]
         public void Stringhe_e_contatori()

@@ -69,10 +69,10 @@ namespace BackEnd.Tests
             return pagina;
         }
 
-        /// <summary>cambia in memoria un'impostazione di appSettings, come la legge memLayer.ML</summary>
-        public static void Imposta(string chiave, string valore)
+        /// <summary>cambia in memoria un'impostazione di appSettings, come la legge memLayer.ML (o il memLayer dato)</summary>
+        public static void Imposta(string chiave, string valore, memLayer ml = null)
         {
-            object lettore = typeof(memLayer).GetField("configAppSetReader", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(memLayer.ML);
+            object lettore = typeof(memLayer).GetField("configAppSetReader", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ml ?? memLayer.ML);
             foreach (FieldInfo campo in lettore.GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Instance))
             {
                 if (campo.GetValue(lettore) is NameValueCollection impostazioni)
