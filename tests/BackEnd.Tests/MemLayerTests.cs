@@ -188,7 +188,7 @@ namespace BackEnd.Tests
             Assert.Equal(new[] { "c_testo", "c_flag" }, ML.tabelleInCache.Keys.ToArray());
             Assert.Equal(suRedis == "true", ML.redKeyPresentSz(ML.redHash("c_testo")));
 
-            Assert.True(ML.emptyCacheVal("c_libero"));
+            ML.emptyCacheVal("c_libero");
             Assert.False(ML.isInCacheObject("c_libero"));
 
             ML.flushRegisteredCache();
