@@ -835,6 +835,7 @@ namespace CyraVo
             DirectoryInfo work_dir = checkDir();
 
             string outFile = String.Format("{0}/{1}.zip", work_dir.FullName, outZipFileName.Replace(".zip", ""));
+            string outFullName = Path.GetFullPath(outFile);
 
             try
             {
@@ -846,7 +847,7 @@ namespace CyraVo
                     foreach (FileInfo f in elencoFiles_FI(regExp))
                     {
                         // lo zip in uscita sta nella stessa cartella: non va in sé stesso
-                        if (f.FullName == Path.GetFullPath(outFile))
+                        if (f.FullName == outFullName)
                         {
                             continue;
                         }
