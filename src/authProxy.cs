@@ -49,9 +49,9 @@ namespace CyraVo
         /// <returns></returns>
         public static bool tryAuthByCookie(string cookieName)
         {
-            logger.lg.scriviLog(string.Format($"Richiesta login da cookie {cookieName}"), tipoLog.INFO);
+            logger.lg.scriviLog($"Richiesta login da cookie {cookieName}", tipoLog.INFO);
 
-            string cookVal = CyraVo.memLayer.ML.getCookieVal(cookieName);
+            string cookVal = memLayer.ML.getCookieVal(cookieName);
             bool answ = false;
             if (cookVal != "" && cookVal != null)
             {
@@ -74,7 +74,7 @@ namespace CyraVo
                     // ok trovato in elenco dispositivi... ora verifico se devo marcare auth...
                     try
                     {
-                        answ = CyraVo.user_std.UtSn.startUpUtente(dominio, utenteLogin);
+                        answ = user_std.UtSn.startUpUtente(dominio, utenteLogin);
                         logger.lg.scriviLog($"Effettuata login da cookie per l'utente {dominio}/{utenteLogin}", tipoLog.INFO);
                     }
                     catch
@@ -108,7 +108,7 @@ namespace CyraVo
             string cookVal = SteamCrypto.EncryptString(getSecret(Dominio, UsrName, matrOpr, DeviceName, adesso), cookieName);
             try
             {
-                DataWrap.DW.taAnagDev.insertQuery(cookVal, Dominio, UsrName, matrOpr, DeviceName, Description, new DateTime?(adesso), IPv4);
+                DataWrap.DW.taAnagDev.insertQuery(cookVal, Dominio, UsrName, matrOpr, DeviceName, Description, adesso, IPv4);
                 memLayer.ML.setCookieVal(cookieName, cookVal, expDate);
                 logger.lg.scriviLog($"Salvato login da cookie per l'utente {Dominio}/{UsrName} - matr {matrOpr}", tipoLog.INFO);
                 answ = true;
