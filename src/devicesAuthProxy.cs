@@ -310,12 +310,12 @@ namespace CyraVo
                 if (memLayer.ML.serializeSession)
                 {
                     // slot2....
-                    memLayer.ML.setSessionDataTable("dirittiUtente", ((DS_Auth.DIRITTIDataTable)value));
+                    memLayer.ML.setSessionDataTable("dirittiUtente", value);
                 }
                 else
                 {
                     // slot 1
-                    memLayer.ML.setSessionVal("dirittiUtente", ((DS_Auth.DIRITTIDataTable)value));
+                    memLayer.ML.setSessionVal("dirittiUtente", value);
                 }
             }
         }
@@ -347,11 +347,11 @@ namespace CyraVo
                 if (memLayer.ML.serializeSession)
                 {
                     // slot2....
-                    memLayer.ML.setSessionDataTable("permessiUtente", ((DS_Auth.PermessiDataTable)value));
+                    memLayer.ML.setSessionDataTable("permessiUtente", value);
                 }
                 else
                 {
-                    memLayer.ML.setSessionVal("permessiUtente", ((DS_Auth.PermessiDataTable)value));
+                    memLayer.ML.setSessionVal("permessiUtente", value);
                 }
             }
         }
@@ -374,11 +374,11 @@ namespace CyraVo
                 if (memLayer.ML.serializeSession)
                 {
                     // slot2....
-                    memLayer.ML.setSessionDataTable("permessiUtenteWrite", ((DS_Auth.PermessiDataTable)value));
+                    memLayer.ML.setSessionDataTable("permessiUtenteWrite", value);
                 }
                 else
                 {
-                    memLayer.ML.setSessionVal("permessiUtenteWrite", ((DS_Auth.PermessiDataTable)value));
+                    memLayer.ML.setSessionVal("permessiUtenteWrite", value);
                 }
             }
         }
