@@ -603,7 +603,7 @@ namespace CyraVo
             // A missing value gives "" and never null. Callers testing for null will always see a
             // value.
             if (HttpContext.Current.Session[nomeVar] != null)
-                return (object)(HttpContext.Current.Session[nomeVar]);
+                return HttpContext.Current.Session[nomeVar];
             return "";
         }
         
@@ -1736,7 +1736,6 @@ namespace CyraVo
             // multiplexer is disconnected.
             if (connRedis.IsConnected)
             {
-                IDatabase cache = this.cache;
                 try
                 {
                     RedisKey hKey = hashKey;
@@ -1833,8 +1832,7 @@ namespace CyraVo
                     var keys = srv.Keys(confReadInt("redisDb"), keyPattern + "*");
                     foreach (var item in keys)
                     {
-                        IDatabase ml = cache; // impostazione currentdb
-                        ml.KeyDelete(item);
+                        cache.KeyDelete(item); // impostazione currentdb
                     }
                 }
                 output = true;
