@@ -31,16 +31,14 @@ namespace CyraVo {
         /// carica la riga dell'utente memorizzandola in sessione
         /// </summary>
         protected virtual void setupRiga() {
-            var riga = (UTENTERow)DW.taUtente.GetDataByUtenteDominio(utente, dominio).Rows[0];
-            rigaUtente = riga;
+            rigaUtente = (UTENTERow)DW.taUtente.GetDataByUtenteDominio(utente, dominio).Rows[0];
         }
 
         /// <summary>
         /// carica la riga dell'utente (solo da username) memorizzandola in sessione
         /// </summary>
         protected virtual void setupRigaByUsername() {
-            var riga = (UTENTERow)DW.taUtente.getByUserName(utente).Rows[0];
-            rigaUtente = riga;
+            rigaUtente = (UTENTERow)DW.taUtente.getByUserName(utente).Rows[0];
         }
 
         /// <summary>
@@ -49,8 +47,7 @@ namespace CyraVo {
         /// </summary>
         protected virtual void setupDirittiPermessi() {
             //determino i diritti
-            var dirs = DW.taDiritti.GetByUserDominioModulo(utente, dominio, modulo);
-            diritti = dirs;
+            diritti = DW.taDiritti.GetByUserDominioModulo(utente, dominio, modulo);
             setPermessiDaDiritti();
         }
 
@@ -60,8 +57,7 @@ namespace CyraVo {
         /// </summary>
         protected virtual void setupDirittiPermessiByUsername() {
             //determino i diritti
-            var dirs = DW.taDiritti.GetByUserModulo(utente, modulo);
-            diritti = dirs;
+            diritti = DW.taDiritti.GetByUserModulo(utente, modulo);
             setPermessiDaDiritti();
         }
 
@@ -72,8 +68,7 @@ namespace CyraVo {
         /// <param name="cdc">cdc singolo da valutare</param>
         protected virtual void setupDirittiPermessi(string cdc) {
             //determino i diritti
-            var dirs = DW.taDiritti.GetByUserDominioModuloCdc(utente, dominio, modulo, cdc);
-            diritti = dirs;
+            diritti = DW.taDiritti.GetByUserDominioModuloCdc(utente, dominio, modulo, cdc);
             setPermessiDaDiritti();
         }
 
@@ -115,8 +110,7 @@ namespace CyraVo {
             if (relPerms != @" COD_PERMESSO IN  (") {
                 relPerms = relPerms.Remove(relPerms.Length - 2); //elimino in coda virgola e spazio dal rel_perms...
                 relPerms += ") "; //aggiungo parentesi tonda (va fatto OBBLIGATORIAMENTE qui, in coda alla stringa!!!) 
-                var sqlPerms = relPerms;
-                foreach (PermessiRow r in permsPoss.Select(sqlPerms, "GRUPPO, NUMERO")) {
+                foreach (PermessiRow r in permsPoss.Select(relPerms, "GRUPPO, NUMERO")) {
                     perms.ImportRow(r);
                 }
             } else {
@@ -128,8 +122,7 @@ namespace CyraVo {
             if (relPermsWr != @" COD_PERMESSO IN  (") {
                 relPermsWr = relPermsWr.Remove(relPermsWr.Length - 2); //elimino in coda virgola e spazio dal rel_perms...
                 relPermsWr += ") "; //aggiungo parentesi tonda (va fatto OBBLIGATORIAMENTE qui, in coda alla stringa!!!) 
-                var sqlPerms = relPermsWr;
-                foreach (PermessiRow r in permsPoss.Select(sqlPerms, "GRUPPO, NUMERO")) {
+                foreach (PermessiRow r in permsPoss.Select(relPermsWr, "GRUPPO, NUMERO")) {
                     permsWr.ImportRow(r);
                 }
             } else {
@@ -203,7 +196,7 @@ namespace CyraVo {
 
         #endregion tecniche
 
-        #region propriet
+        #region proprietà
 
         /// <summary>
         /// elenco diritti da insiemi dei sottodiritti
@@ -281,8 +274,7 @@ namespace CyraVo {
         /// </summary>
         public string userNameAD {
             get {
-                string resStr = string.Format(@"{0}\{1}", dominio, utente);
-                return resStr;
+                return string.Format(@"{0}\{1}", dominio, utente);
             }
         }
 
@@ -315,7 +307,7 @@ namespace CyraVo {
         /// </summary>
         public string modulo {
             get {
-                return (ML.CRS("CodModulo"));
+                return ML.CRS("CodModulo");
             }
         }
 
@@ -381,11 +373,9 @@ namespace CyraVo {
         public UTENTERow rigaUtente {
             get {
                 if (ML.serializeSession) {
-                    var UT = DataSetAdapter<UTENTEDataTable>.convert(ML.dsSessionObj("rigaUtente"));
-                    return UT[0];
+                    return DataSetAdapter<UTENTEDataTable>.convert(ML.dsSessionObj("rigaUtente"))[0];
                 } else {
-                    var utente = (UTENTERow)ML.objSessionObj("rigaUtente");
-                    return utente;
+                    return (UTENTERow)ML.objSessionObj("rigaUtente");
                 }
             }
             set {
@@ -412,8 +402,7 @@ namespace CyraVo {
         /// </summary>
         public string CognomeNomeMatr {
             get {
-                string cognomeNMatr = string.Format(@"{0} {1} ({2})", rigaUtente.COGNOME, rigaUtente.NOME, rigaUtente.MATRICOLA);
-                return cognomeNMatr;
+                return string.Format(@"{0} {1} ({2})", rigaUtente.COGNOME, rigaUtente.NOME, rigaUtente.MATRICOLA);
             }
         }
 
@@ -424,8 +413,7 @@ namespace CyraVo {
             get {
                 String res = "";
                 if (this.isAuth) {
-                    var riga = this.rigaUtente;
-                    res = riga.SIGLA;
+                    res = this.rigaUtente.SIGLA;
                 }
                 return res;
             }
@@ -452,8 +440,7 @@ namespace CyraVo {
             get {
                 string cognVar = "";
                 if (this.isAuth) {
-                    var cogn = this.rigaUtente;
-                    cognVar = string.Format(@"{0}", cogn.COGNOME);
+                    cognVar = string.Format(@"{0}", this.rigaUtente.COGNOME);
                 }
                 return cognVar;
             }
@@ -466,8 +453,7 @@ namespace CyraVo {
             get {
                 string nomeVar = "";
                 if (this.isAuth) {
-                    var nm = this.rigaUtente;
-                    nomeVar = string.Format(@"{0}", nm.NOME);
+                    nomeVar = string.Format(@"{0}", this.rigaUtente.NOME);
                 }
                 return nomeVar;
             }
@@ -858,12 +844,12 @@ namespace CyraVo {
         /// <param name="userName">username in formato "<nome>.<cognome>"</param>
         /// <returns>email</returns>
         public string emailDaUsername(string userName) {
-            string cmNome = "-";
+            string email = "-";
             try {
                 var row = DW.taUtente.getByUserName(userName)[0];
-                cmNome = row.EMAIL;
+                email = row.EMAIL;
             } catch { }
-            return cmNome;
+            return email;
         }
 
         /// <summary>
@@ -873,12 +859,12 @@ namespace CyraVo {
         /// <param name="dominio">dominio da utilizzare</param>
         /// <returns>email</returns>
         public string emailDaUsername(string userName, string dominio) {
-            string cmNome = "-";
+            string email = "-";
             try {
                 var row = DW.taUtente.GetDataByUtenteDominio(userName, dominio)[0];
-                cmNome = row.EMAIL;
+                email = row.EMAIL;
             } catch { }
-            return cmNome;
+            return email;
         }
 
         /// <summary>
@@ -889,7 +875,7 @@ namespace CyraVo {
         public string CognomeNomeDaUser(string userNameFull) {
             string cmNome = "-";
             if (userNameFull.IndexOf('\\') > -1) {
-                var arrUser = userNameFull.ToString().Split('\\');
+                var arrUser = userNameFull.Split('\\');
                 cmNome = this.CognomeNomeDaUsername(arrUser[1], arrUser[0]);
             } else {
                 cmNome = this.CognomeNomeDaUsername(userNameFull);
