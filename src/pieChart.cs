@@ -125,8 +125,8 @@ namespace CyraVo {
                     // recupero sum
                     itemSum = Convert.ToDouble(serie.Compute(" SUM(valore)", ""));
                     // angolo partenza
-                    double intAngoloPartenza = 0;
-                    double fltPercentualeSlice;
+                    double angoloPartenza = 0;
+                    double angoloSlice;
                     // posizone x,y testo
                     float x;
                     float y;
@@ -151,34 +151,34 @@ namespace CyraVo {
                     System.Drawing.Pen blackPen = new System.Drawing.Pen(Color.Black);
                     foreach (DataLayer_generic.serieDatiRow riga in serie) {
                         if ((riga.valore / itemSum) > _minPercent) {
-                            fltPercentualeSlice = (riga.valore / itemSum) * 360.0; // Prendo la percentuale dello slice e mi ricavo l'angolo sotteso
+                            angoloSlice = (riga.valore / itemSum) * 360.0; // Prendo la percentuale dello slice e mi ricavo l'angolo sotteso
                             myBrush.Color = colorFromString(riga.colore);
-                            objGraphics.FillPie(myBrush, 0, 0, width - 2 * _padding, height - 2 * _padding, (float)intAngoloPartenza, (float)fltPercentualeSlice);
+                            objGraphics.FillPie(myBrush, 0, 0, width - 2 * _padding, height - 2 * _padding, (float)angoloPartenza, (float)angoloSlice);
 
                             // trovo il punto dove finisce la linea di divisione tra spicchi
-                            lx = (float)(cx + Math.Cos(intAngoloPartenza / 180 * Math.PI) * rx);
-                            ly = (float)(cy + Math.Sin(intAngoloPartenza / 180 * Math.PI) * rx);
+                            lx = (float)(cx + Math.Cos(angoloPartenza / 180 * Math.PI) * rx);
+                            ly = (float)(cy + Math.Sin(angoloPartenza / 180 * Math.PI) * rx);
                             objGraphics.DrawLine(blackPen, cx, cy, lx, ly);
                             // trovo il centro dello spicchio per mettere il testo
-                            x = (float)(width / 2 - 2 * _padding + Math.Cos((intAngoloPartenza + fltPercentualeSlice / 2) / 180 * Math.PI) * (width / 3));
-                            y = (float)(height / 2 - 2 * _padding + Math.Sin((intAngoloPartenza + fltPercentualeSlice / 2) / 180 * Math.PI) * (height / 3));
+                            x = (float)(width / 2 - 2 * _padding + Math.Cos((angoloPartenza + angoloSlice / 2) / 180 * Math.PI) * (width / 3));
+                            y = (float)(height / 2 - 2 * _padding + Math.Sin((angoloPartenza + angoloSlice / 2) / 180 * Math.PI) * (height / 3));
 
                             //draw text for this slice
                             objGraphics.DrawString(counter.ToString(), fStandard, blackBrush, x, y);
                             counter++;
-                            intAngoloPartenza = intAngoloPartenza + fltPercentualeSlice;
+                            angoloPartenza = angoloPartenza + angoloSlice;
                         }
                     }
-                    if (intAngoloPartenza < 360) {// spacer
-                        fltPercentualeSlice = 360 - intAngoloPartenza;
+                    if (angoloPartenza < 360) {// spacer
+                        angoloSlice = 360 - angoloPartenza;
                         myBrush.Color = Color.White;
-                        objGraphics.FillPie(myBrush, 0, 0, width - 2 * _padding, height - 2 * _padding, (float)intAngoloPartenza, (float)fltPercentualeSlice);
+                        objGraphics.FillPie(myBrush, 0, 0, width - 2 * _padding, height - 2 * _padding, (float)angoloPartenza, (float)angoloSlice);
 
-                        lx = (float)(cx + Math.Cos(intAngoloPartenza / 180 * Math.PI) * rx);
-                        ly = (float)(cy + Math.Sin(intAngoloPartenza / 180 * Math.PI) * rx);
+                        lx = (float)(cx + Math.Cos(angoloPartenza / 180 * Math.PI) * rx);
+                        ly = (float)(cy + Math.Sin(angoloPartenza / 180 * Math.PI) * rx);
                         objGraphics.DrawLine(blackPen, cx, cy, lx, ly);
-                        x = (float)(width / 2 - 2 * _padding + Math.Cos((intAngoloPartenza + fltPercentualeSlice / 2) / 180 * Math.PI) * (width / 3));
-                        y = (float)(height / 2 - 2 * _padding + Math.Sin((intAngoloPartenza + fltPercentualeSlice / 2) / 180 * Math.PI) * (height / 3));
+                        x = (float)(width / 2 - 2 * _padding + Math.Cos((angoloPartenza + angoloSlice / 2) / 180 * Math.PI) * (width / 3));
+                        y = (float)(height / 2 - 2 * _padding + Math.Sin((angoloPartenza + angoloSlice / 2) / 180 * Math.PI) * (height / 3));
 
                         //draw text for this slice
                         objGraphics.DrawString(counter.ToString(), fStandard, blackBrush, x, y);
@@ -201,8 +201,8 @@ namespace CyraVo {
             int start_x = _padding;
             int start_y = _padding;
             int spessore = 10; // altezza del bordo 3D
-            float end_angle; // inizio dello slice
-            float start_angle; // ampiezza dello slice
+            float start_angle; // inizio dello slice
+            float sweep_angle; // ampiezza dello slice
             double itemSum = 1;
             if (serie != null) {
                 try {
@@ -210,14 +210,14 @@ namespace CyraVo {
                     objGraphics.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
                     // dal basso verso l'alto: il bordo 3D ("dish") a strati tratteggiati, poi (j = 0) il piano degli slice
                     for (j = spessore; j >= 0; j--) {
-                        end_angle = 0;
+                        start_angle = 0;
                         foreach (DataLayer_generic.serieDatiRow riga in serie) {
                             if ((riga.valore / itemSum) > _minPercent) {
-                                start_angle = (float)(riga.valore / itemSum * 360.0);
+                                sweep_angle = (float)(riga.valore / itemSum * 360.0);
                                 using (Brush myBrush = j == 0 ? (Brush)new SolidBrush(colorFromString(riga.colore)) : new System.Drawing.Drawing2D.HatchBrush(System.Drawing.Drawing2D.HatchStyle.Percent50, colorFromString(riga.colore))) {
-                                    objGraphics.FillPie(myBrush, start_x, start_y + j, width - 2 * _padding, height - 2 * _padding - spessore, end_angle, start_angle);
+                                    objGraphics.FillPie(myBrush, start_x, start_y + j, width - 2 * _padding, height - 2 * _padding - spessore, start_angle, sweep_angle);
                                 }
-                                end_angle += start_angle;
+                                start_angle += sweep_angle;
                             }
                         }
                     }
