@@ -196,8 +196,7 @@ namespace CyraVo {
             string answ = "";
 
             answ += $"ping to target: {target}".addLine();
-            using Ping pingSender = new Ping {
-            };
+            using Ping pingSender = new Ping();
 
             // DontFragment asks that the echo not be split, so a path with a smaller MTU reports a
             // failure status rather than fragmenting.

@@ -7,7 +7,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
-using CyraVo;
 using System.IO;
 
 namespace CyraVo
@@ -214,9 +213,9 @@ namespace CyraVo
             char[] MyChar = { '/' };
 
             // problemi in caso di diverso root...
-            path = LocPath.LocalPath.ToString().Split(MyChar);
+            path = LocPath.LocalPath.Split(MyChar);
             int arrayLenght = path.Length;
-            _paginaCorrente = path[arrayLenght - 1].ToString();
+            _paginaCorrente = path[arrayLenght - 1];
             _paginaCorrente = _paginaCorrente.Replace(".aspx", "");
 
             // verifica se valorizzata pagina precedente
@@ -254,9 +253,7 @@ namespace CyraVo
 
         protected bool mandaEmail(string _mailFrom, string _mailTo, string _oggetto, string _corpo)
         {
-            bool answ = false;
-            answ = gestEmail.ge.mandaEmail(_mailFrom, _mailTo, _oggetto, _corpo);
-            return answ;
+            return gestEmail.ge.mandaEmail(_mailFrom, _mailTo, _oggetto, _corpo);
         }
 
         #endregion
@@ -536,8 +533,7 @@ namespace CyraVo
                 }
             }
             // strippo ultimo OR... 
-            int val = answ.Length;
-            answ = answ.Remove(val - 3, 3);
+            answ = answ.Remove(answ.Length - 3, 3);
             answ += ") ";
             return answ;
         }

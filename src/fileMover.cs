@@ -905,7 +905,7 @@ namespace CyraVo
                                         using (FileStream streamwriter = File.Create(outputfilepath))
                                         {
                                             int size = 4096;
-                                            byte[] data = new byte[4096];
+                                            byte[] data = new byte[size];
                                             while (true)
                                             {
                                                 size = Zipinputstream.Read(data, 0, data.Length);
@@ -985,7 +985,7 @@ namespace CyraVo
                                         using (FileStream streamwriter = File.Create(outputfilepath))
                                         {
                                             int size = 4096;
-                                            byte[] data = new byte[4096];
+                                            byte[] data = new byte[size];
                                             while (true)
                                             {
                                                 size = Zipinputstream.Read(data, 0, data.Length);
@@ -1063,7 +1063,7 @@ namespace CyraVo
                 total += f.Length;
             }
 
-            return total / (float)1000000;
+            return total / 1000000;
         }//totalMb
 
 

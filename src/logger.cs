@@ -430,8 +430,7 @@ namespace CyraVo
         /// <param name="_di"></param>
         protected void deleteOldest(DirectoryInfo _di)
         {
-            DirectoryInfo DirInfo = _di;
-            FileInfo[] AllFiles = DirInfo.GetFiles();
+            FileInfo[] AllFiles = _di.GetFiles();
             //gets the date of current time
             DateTime CurrTime = DateTime.Now;
             string tmpFileName = "";

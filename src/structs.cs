@@ -37,15 +37,13 @@ namespace CyraVo {
         {
             get
             {
-                bool resOk = false;
                 bool dI = false;
                 bool dF = false;
                 bool dIf = false;
                 try { dI = inizio > Convert.ToDateTime(@"01/01/0001"); } catch { }
                 try { dF = fine > Convert.ToDateTime(@"01/01/0001"); } catch { }
                 try { dIf = fine.Subtract(inizio).TotalHours > 0; } catch { }
-                resOk = dI && dF && dIf;
-                return resOk;
+                return dI && dF && dIf;
             }
         }
     }
