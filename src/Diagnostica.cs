@@ -92,7 +92,7 @@ namespace CyraVo {
                             // The DHCP server addresses of the adapter, so adapters without DHCP
                             // print no such line.
                             IPAddressCollection dhcpServers = adapter.GetIPProperties().DhcpServerAddresses;
-                            /// if any result?
+                            // if any result?
                             if (dhcpServers.Count > 0) {
                                 // This writes the adapter name to the console as a side effect,
                                 // separately from the returned text.

@@ -34,11 +34,11 @@ namespace CyraVo
                 {
                     xmlDoc.Load(risposta.GetResponseStream());
                 }
-                var node = xmlDoc.SelectNodes("item");
+                var itemNodes = xmlDoc.SelectNodes("item");
 
-                if (node != null)
+                if (itemNodes != null)
                 {
-                    foreach (XmlNode childNode in node)
+                    foreach (XmlNode childNode in itemNodes)
                     {
                         System.Version.TryParse(childNode.SelectSingleNode("version")?.InnerText, out tmpVer);
                         args.CurrentVersion = tmpVer; // installato cambia in == versione , ora cambio con il source per fare il download
